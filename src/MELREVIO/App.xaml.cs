@@ -14,9 +14,13 @@ using Cyrotor.Controls;
 
 namespace MELREVIO
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class App : PrismApplication
     {
-        private static AppSettings _as;
+        /// <summary>
+        /// Static, so one instance outlives any App instance for the whole process.
+        /// </summary>
+        private static AppSettings _as = new AppSettings();
 
         public App(IPlatformInitializer initializer = null) : base(initializer)
         {

@@ -115,20 +115,20 @@ namespace MELREVIO.ViewModels
         {
             ObservableCollection<MenuItem> menuItems = new ObservableCollection<MenuItem>();
 
-            menuItems.Add(new MenuItem { Title = Resx.AppResources.Route, FontImage = "\uF041", Details = Resx.AppResources.TodaysStops, NavigationKey = "RouteListPage" });
-            menuItems.Add(new MenuItem { Title = Resx.AppResources.Crew, FontImage = "\uF0C0", Details = Resx.AppResources.CrewMemberAndStatus, NavigationKey = "CrewmembersPage" });
-            menuItems.Add(new MenuItem { Title = Resx.AppResources.Submit, FontImage = "\uF0EE", Details = Resx.AppResources.TimesheetsAndJobReporting, NavigationKey = "JrListPage" });
+            menuItems.Add(new MenuItem { Title = str.Route, FontImage = "\uF041", Details = str.TodaysStops, NavigationKey = "RouteListPage" });
+            menuItems.Add(new MenuItem { Title = str.Crew, FontImage = "\uF0C0", Details = str.CrewMemberAndStatus, NavigationKey = "CrewmembersPage" });
+            menuItems.Add(new MenuItem { Title = str.Submit, FontImage = "\uF0EE", Details = str.TimesheetsAndJobReporting, NavigationKey = "JrListPage" });
 
             // During initial setup, maintenance and settings are offered even without the matching
             // rights.
             if (App.AS.CanAccessStatus || InitialSetup)
             {
-                menuItems.Add(new MenuItem { Title = Resx.AppResources.System_Maintenance, FontImage = "\uF0ED", Details = Resx.AppResources.Refresh_System_Information, NavigationKey = "MaintenancePage" });
+                menuItems.Add(new MenuItem { Title = str.System_Maintenance, FontImage = "\uF0ED", Details = str.Refresh_System_Information, NavigationKey = "MaintenancePage" });
             }
 
             if (App.AS.CanAccessSettings || InitialSetup)
             {
-                menuItems.Add(new MenuItem { Title = Resx.AppResources.Settings, FontImage = "\uF013", Details = Resx.AppResources.Settings_Details, NavigationKey = "SettingsPage" });
+                menuItems.Add(new MenuItem { Title = str.Settings, FontImage = "\uF013", Details = str.Settings_Details, NavigationKey = "SettingsPage" });
             }
 
             AppMenuItems = menuItems;
@@ -236,7 +236,7 @@ namespace MELREVIO.ViewModels
                 catch (Exception ex)
                 {
                     Logger.LogError(ex);
-                    await _pageDialogService.DisplayAlertAsync(Resx.AppResources.Probems_were_encountered, Logger.FormatContextMessages("MainPage"), Resx.AppResources.Close);
+                    await _pageDialogService.DisplayAlertAsync(str.Probems_were_encountered, Logger.FormatContextMessages("MainPage"), str.Close);
                 }
                 Logger.EndContext("MainPage");
                 IsBusy = false;
@@ -286,10 +286,10 @@ namespace MELREVIO.ViewModels
         public override void ViewIsAppearing(string page = "")
         {
             //We want to display a message box with all pertinant errors
-            if (Logger.AnyErrorsInContext("Application_Initialization"))
+            if (Logger.AnyErrorsInContext(str.Application_Initialization))
             {
                 // Captured before the context is ended below.
-                string msg = Logger.FormatContextMessages("Application_Initialization");
+                string msg = Logger.FormatContextMessages(str.Application_Initialization);
                 // The alert is delayed two seconds. Returning false makes the timer fire only
                 // once.
                 Device.StartTimer(TimeSpan.FromSeconds(2), () =>
@@ -297,14 +297,14 @@ namespace MELREVIO.ViewModels
                     // The dialog is shown on the UI thread.
                     Device.BeginInvokeOnMainThread(async () =>
                     {
-                        if (msg.Length > 0) { await _pageDialogService.DisplayAlertAsync(Resx.AppResources.Probems_were_encountered, msg, Resx.AppResources.Close); }
+                        if (msg.Length > 0) { await _pageDialogService.DisplayAlertAsync(str.Probems_were_encountered, msg, str.Close); }
                     });
 
                     return false;
                 });
 
             }
-            Logger.EndContext("Application_Initialization");
+            Logger.EndContext(str.Application_Initialization);
         }
     }
 }

@@ -17,7 +17,6 @@ namespace MELREVIO.ViewModels
     using Cyrotor.Services;
     using Cyrotor.ViewModels;
     using Xamarin.Forms;
-    using str = Cyrotor.Services.CyrotorAppCbk.RString;
 
     public class SelectEligibleServicePageViewModel : ViewModelBase
     {

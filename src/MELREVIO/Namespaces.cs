@@ -1,0 +1,2 @@
+// A namespace that app files import but that holds no types.
+namespace MELREVIO.Db.Repositories { }

@@ -1,0 +1,8 @@
+using Cyrotor.ViewModels;
+
+namespace MELREVIO.ViewModels
+{
+    public class RouteListPageViewModel : ViewModelBase
+    {
+    }
+}
