@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Cyrotor.Services;
 using SQLite;
 using Xamarin.Forms;
@@ -82,10 +83,13 @@ namespace MELREVIO.Host
 
         void Boot(List<KeyValuePair<string, string>> settings)
         {
+            int poolBaseline = PoolBusy();
             Directory.CreateDirectory(_dataDir);
             var store = new PropertiesStore(_dataDir);
             store.Store(settings);
             HttpWatch.Start();
+            CultureInfo.DefaultThreadCurrentCulture = HostLocalize.PhoneCulture;
+            CultureInfo.DefaultThreadCurrentUICulture = HostLocalize.PhoneCulture;
             if (!_logging)
             {
                 _logging = true;
@@ -104,14 +108,14 @@ namespace MELREVIO.Host
                 DependencyService.RegisterSingleton<ISQLite>(new HostSQLite(_dataDir));
                 DependencyService.RegisterSingleton<IDisplay>(new HostDisplay());
                 DependencyService.RegisterSingleton<ILocalize>(new HostLocalize());
-                MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) => _dialogs.Add(alert));
-                MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, sheet) => _dialogs.Add(sheet));
+                MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) => OnUi(() => _dialogs.Add(alert)));
+                MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, sheet) => OnUi(() => _dialogs.Add(sheet)));
                 App = new global::MELREVIO.App();
                 SyncPages();
                 _ui.Post(App.SendStart);
                 return 0;
             });
-            WaitIdle();
+            WaitIdle(poolBaseline);
         }
 
         /// <summary>The screen's lines: the page title, then one numbered line per visible element.</summary>
@@ -154,6 +158,7 @@ namespace MELREVIO.Host
         {
             if (_last == null)
                 Screen();
+            int poolBaseline = PoolBusy();
             string message;
             try
             {
@@ -164,7 +169,7 @@ namespace MELREVIO.Host
                 Crash(ex);
                 message = null;
             }
-            WaitIdle();
+            WaitIdle(poolBaseline);
             var lines = Screen();
             return (message == null ? "" : message + "\n") + string.Join("\n", lines);
         }
@@ -359,6 +364,14 @@ namespace MELREVIO.Host
             _shown.AddRange(now);
         }
 
+        void OnUi(Action action)
+        {
+            if (_ui.IsUiThread)
+                action();
+            else
+                _ui.Post(action);
+        }
+
         void Notice(string text)
         {
             lock (_notices)
@@ -373,9 +386,20 @@ namespace MELREVIO.Host
             Console.Error.WriteLine("Unhandled exception on the UI thread: " + ex);
         }
 
-        void WaitIdle()
+        /// <summary>
+        /// Waits until the UI thread is idle and nothing runs outside it either: no HTTP request in
+        /// flight, no more thread-pool work (database calls) than before the command.
+        /// </summary>
+        void WaitIdle(int poolBaseline)
         {
-            _ui.WaitIdle(Quiet, IdleCap, () => HttpWatch.InFlight > 0);
+            _ui.WaitIdle(Quiet, IdleCap, () => HttpWatch.InFlight > 0 || ThreadPool.PendingWorkItemCount > 0 || PoolBusy() > poolBaseline);
+        }
+
+        static int PoolBusy()
+        {
+            ThreadPool.GetMaxThreads(out int max, out int _);
+            ThreadPool.GetAvailableThreads(out int available, out int _);
+            return max - available - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
         }
 
         public void Dispose()

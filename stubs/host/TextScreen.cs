@@ -1,6 +1,7 @@
 // Stand-in for the phone's platform: the renderer, drawing the top page as numbered text lines.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Input;
@@ -238,7 +239,10 @@ namespace MELREVIO.Host
             return "\"" + OneLine(text) + "\"";
         }
 
-        public static string OneLine(string text) => (text ?? "").Replace("\r\n", " / ").Replace("\n", " / ").Replace("\r", " / ").Trim();
+        /// <summary>The text on one line; icon-font glyphs (private-use characters) are shown by their code, as &lt;F00D&gt;.</summary>
+        public static string OneLine(string text) =>
+            string.Concat((text ?? "").Replace("\r\n", " / ").Replace("\n", " / ").Replace("\r", " / ")
+                .Select(c => char.GetUnicodeCategory(c) == UnicodeCategory.PrivateUse ? "<" + ((int)c).ToString("X4") + ">" : c.ToString())).Trim();
 
         static bool IsEnabled(VisualElement e)
         {
