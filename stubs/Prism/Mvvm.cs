@@ -1,5 +1,4 @@
 // Replacement of Prism, written from how this app calls it: BindableBase and the view model locator.
-using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
