@@ -118,6 +118,14 @@ namespace MELREVIO.Host
             WaitIdle(poolBaseline);
         }
 
+        /// <summary>The user leaves the app: the phone sends it to sleep (App.OnSleep) and runs until idle.</summary>
+        public void Sleep()
+        {
+            int poolBaseline = PoolBusy();
+            _ui.Invoke(() => { App.SendSleep(); return 0; });
+            WaitIdle(poolBaseline);
+        }
+
         /// <summary>The screen's lines: the page title, then one numbered line per visible element.</summary>
         public IReadOnlyList<string> Screen()
         {

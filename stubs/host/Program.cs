@@ -9,7 +9,7 @@ namespace MELREVIO.Host
     {
         /// <summary>
         /// MELREVIO.Host [--data DIR] [KEY=VALUE ...]: starts the app, prints its screen, then runs
-        /// commands from standard input until quit or the end of the input.
+        /// commands from standard input until quit or the end of the input, then sends the app to sleep.
         /// </summary>
         public static int Main(string[] args)
         {
@@ -39,6 +39,8 @@ namespace MELREVIO.Host
                     Console.WriteLine("> " + line.Trim());
                     Console.WriteLine(phone.Do(line));
                 }
+                // Leaving the app sends it to sleep, as a phone does.
+                phone.Sleep();
             }
             return 0;
         }
