@@ -149,10 +149,12 @@ namespace MELREVIO.Models {
 
                 }
 
-                // The database and the membership counts are not updated here.
                 ActiveCrew.Members = updatedCrew;
             }
 
+            // The day's crew is kept, so status changes and restarts build on it.
+            await ResetCrewAsync(ActiveCrew.Members);
+            FormatCrewMembershipStatus();
             return ActiveCrew.Members;
         }
 
@@ -198,6 +200,8 @@ namespace MELREVIO.Models {
             var assignedEquipment = new List<Equipment>();
             if (App.AS.EquipmentTrackingEnabled) {
                 assignedEquipment = await EquipmentRepository.GetCrewAssignedEquipmentAsync(App.AS.CrewID);
+                // The refresh behind that call has filled ActiveCrew.AssignedEquipment already.
+                ActiveCrew.AssignedEquipment.Clear();
                 foreach (var equip in assignedEquipment) {
                     ActiveCrew.AssignedEquipment.Add(equip);
                 }

@@ -93,8 +93,9 @@ namespace MELREVIO.ViewModels
             base.ViewIsAppearing(page);
 
             // Try local storage first. A failure is reported but does not stop the page, because
-            // the server refresh below still runs while the list is empty.
-            if (ActiveCrew.Members == null || ActiveCrew.Members.Count == 0)
+            // the server refresh below still runs while the list is empty. Members already in
+            // memory (the day's adjustment at login) still get the crew's equipment.
+            if (ActiveCrew.Members == null || ActiveCrew.Members.Count == 0 || ActiveCrew.AssignedEquipment.Count == 0)
             {
                 try
                 {
@@ -146,6 +147,7 @@ namespace MELREVIO.ViewModels
             {
                 CrewEquipmentList.Add(e);
             }
+            UpdateResultMsg = CrewRepository.CrewMembershipStatus;
         }
 
         #region RefreshCrewmembersCommand ...................................
@@ -171,7 +173,14 @@ namespace MELREVIO.ViewModels
             // unless the user confirms.
             await RefreshActiveCrew();
 
-            await CrewRepository.RefreshEligibleEmployeesAsync(App.AS.CrewID);
+            try
+            {
+                await CrewRepository.RefreshEligibleEmployeesAsync(App.AS.CrewID);
+            } catch(System.Exception ex)
+            {
+                Logger.LogError(ex);
+                await _pageDialogService.DisplayAlertAsync(str.Probems_were_encountered, Logger.FormatContextMessages(str.CrewmembersPage), str.Close);
+            }
         }
 
         private async Task RefreshActiveCrew()
@@ -278,6 +287,7 @@ namespace MELREVIO.ViewModels
                 // A null result means the employee was not added, and the list is left as it was.
                 if (null != cm)
                     this.CrewMemberList.Add(cm);
+                UpdateResultMsg = CrewRepository.CrewMembershipStatus;
             } catch(System.Exception ex)
             {
                 Logger.LogError(ex);
