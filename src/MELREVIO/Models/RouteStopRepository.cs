@@ -387,6 +387,8 @@ namespace MELREVIO.Models
                 // database trigger generates new primary key GUID and becomes part of new array
                 await StopServiceDB.InsertStopServiceAsync(StopService.CloneFromStopService(cb));
             }
+            // The loaded services are the source's rows: the copy reads its own back when needed.
+            stop._listStopServices.Clear();
 
             FormatRouteStats();
 
