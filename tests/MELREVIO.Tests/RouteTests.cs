@@ -54,11 +54,17 @@ namespace MELREVIO.Tests
         public void RefreshMergesTheServersStopsWithoutDuplicates()
         {
             using var t = OnRoute();
+            // A stop already worked on stays as it is; the untouched one is replaced.
+            var maple = GlobalRSL.Instance.RouteStopList.Single(s => s.StopNo == 1);
+            RouteStopRepository.SetStopStatusAsync(maple.StopID, StopJrStatus.inprocess).Wait();
             t.Tap("Refresh");
             t.Tap("Refresh");
-            Assert.Equal(2, t.Screen.Split('\n').Count(l => l.Contains(": 1  Maple Court HOA") || l.Contains(": 2  Riverside Office Park")));
+            Assert.Contains("0: 1  Maple Court HOA | In-Process", t.Screen);
+            Assert.Contains("1: 2  Riverside Office Park | Pending", t.Screen);
+            Assert.Contains("list (2 rows)", t.Screen);
             using var db = Db(t);
             Assert.Equal(2, db.ExecuteScalar<int>("SELECT count(*) FROM RouteStop"));
+            Assert.Equal(2, db.ExecuteScalar<int>("SELECT count(*) FROM StopService WHERE StopID = ?", maple.StopID));
             Assert.Equal(4, db.ExecuteScalar<int>("SELECT count(*) FROM StopService"));
         }
 
