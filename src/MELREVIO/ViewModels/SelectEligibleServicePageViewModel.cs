@@ -20,7 +20,7 @@ namespace MELREVIO.ViewModels
 
     public class SelectEligibleServicePageViewModel : ViewModelBase
     {
-        private List<EligibleService> _allEligibleServices = null;
+        private List<EligibleService> _allEligibleServices = new List<EligibleService>();
         private ObservableCollection<EligibleService> _serviceStops = null;
         private bool _includeAllEligibleServices = default(bool);
         private String _includedServices = null;
@@ -69,8 +69,8 @@ namespace MELREVIO.ViewModels
 
         /// <summary>
         /// Loading must finish before the list is built; if the load fails or there is no
-        /// connection, _allEligibleServices stays as it was, and when it was never set
-        /// ShowServiceStops throws and reports a second alert.
+        /// connection, _allEligibleServices stays as it was (empty at first) and the list is
+        /// built from that.
         /// </summary>
         public async override void OnNavigatedTo(NavigationParameters parameters)
         {
@@ -124,8 +124,7 @@ namespace MELREVIO.ViewModels
         /// <summary>
         /// Returns every eligible service that shares the stop's StopDescription and ContractID, so
         /// picking any one representative yields the complete set for that stop, including services
-        /// assigned to other crews. It iterates _allEligibleServices, so it throws if that list was
-        /// never loaded.
+        /// assigned to other crews.
         /// </summary>
         private List<EligibleService> LookupServiceStopSet(EligibleService serviceStop)
         {
@@ -293,6 +292,7 @@ namespace MELREVIO.ViewModels
             @SelectedServiceStop.Indicator = true;
             ShowServiceStopContext = false;
             List<EligibleService> listServices = LookupServiceStopSet(SelectedServiceStop);
+            listServices.ForEach(service => service.IsSelected = false);
             this.ServiceSelectHeader = "Select to add for " +
                 SelectedServiceStop.StopDescription;
             ListServiceSet = listServices;
