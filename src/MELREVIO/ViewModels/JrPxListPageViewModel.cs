@@ -59,7 +59,8 @@ namespace MELREVIO.ViewModels
                                      ServicePerformedFor = g.First()?.ServicePerformedFor,
                                      Selected = false
                                  }, new List<JrPxView>()));
-            // Appends without clearing, so each run adds another full set of headers.
+            // Cleared first, so a second run shows the same headers rather than another set.
+            TimesheetsGrouped.Clear();
             foreach (var s in stuff)
             {
                 TimesheetsGrouped.Add(s);

@@ -253,14 +253,29 @@ namespace MELREVIO.ViewModels
         }
 
         /// <summary>
-        /// Only runs the connectivity check; no materials are refreshed here.
+        /// Replaces the stored crew-eligible materials with the server's list; an empty list keeps them.
         /// </summary>
         private async void DoRefreshCrewEligibleMaterials()
         {
             IsBusy = true;
 
             Logger.BeginContext(str.MaintenancePage);
-            await VerifyConnectivity();
+            if (await VerifyConnectivity())
+            {
+                try
+                {
+                    await MaterialRepository.AquireEligibleMaterialsAsync();
+                    await _pageDialogService.DisplayAlertAsync(AppResources.REFRESH_CREW_ELIGIBLE_MATERIALS, AppResources.COMPLETED, AppResources.CLOSE);
+                }
+                catch (Exception e)
+                {
+                    Logger.LogError(e);
+                    await _pageDialogService.DisplayAlertAsync(
+                        str.Probems_were_encountered
+                        , Cyrotor.Services.Logger.FormatContextMessages(str.MaintenancePage)
+                        , str.Close);
+                }
+            }
             Logger.EndContext(str.MaintenancePage);
 
             IsBusy = false;
