@@ -129,6 +129,8 @@ namespace MELREVIO
 
         public static string Photo = nameof(Photo);
         public static string SelectPhotoPage = nameof(SelectPhotoPage);
+        public static string Take_or_select_a_photo_first = "Take or select a photo first";
+        public static string Photo_uploaded = "The photo was uploaded";
 
         public static string Submit = MELREVIO.Resx.AppResources.SUBMIT;
 

@@ -108,6 +108,7 @@ namespace MELREVIO.Host
                 DependencyService.RegisterSingleton<ISQLite>(new HostSQLite(_dataDir));
                 DependencyService.RegisterSingleton<IDisplay>(new HostDisplay());
                 DependencyService.RegisterSingleton<ILocalize>(new HostLocalize());
+                DependencyService.RegisterSingleton<IPhotoPicker>(new HostPhotoPicker(_dataDir));
                 MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) => OnUi(() => _dialogs.Add(alert)));
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, sheet) => OnUi(() => _dialogs.Add(sheet)));
                 App = new global::MELREVIO.App();
