@@ -31,6 +31,9 @@ namespace MELREVIO.Tests
             if (withServer)
                 Server = StartServer(port);
             Phone = Phone.Start(DataDir, new[] { "API=" + Api }.Concat(settings).ToArray());
+            // A wider quiet window than the default, so a busy test machine does not take a pause
+            // between two awaited steps for the end of a command.
+            Phone.Quiet = TimeSpan.FromMilliseconds(300);
         }
 
         public static int FreePort()
@@ -54,6 +57,7 @@ namespace MELREVIO.Tests
         {
             Phone.Dispose();
             Phone = Phone.Start(DataDir, settings);
+            Phone.Quiet = TimeSpan.FromMilliseconds(300);
         }
 
         public string Screen => string.Join("\n", Phone.Screen());
