@@ -72,6 +72,7 @@ namespace MELREVIO
         public static string MsgOnSite  = MELREVIO.Resx.AppResources.MSG_ON_SITE;
         public static string MsgSelectServiceAndClockIn  = MELREVIO.Resx.AppResources.MSG_SELECT_SERVICE_AND_CLOCKIN;
         public static string MsgMarkServiceComplete = MELREVIO.Resx.AppResources.MSG_MARK_SERVICE_COMPLETE;
+        public static string MsgTimeclockRounding15 = "Clock times are rounded to the nearest 15 minutes";
 
         /// <summary>
         /// The change-crew texts are fixed English strings and are not localized.

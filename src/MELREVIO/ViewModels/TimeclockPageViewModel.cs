@@ -324,7 +324,7 @@ namespace MELREVIO.ViewModels
 			//
 			// PAGE - INITIALIZE ObservableCollection,  
             _jrResourcesList = new ObservableCollection<JrResources>();
-            _activeJrServiceResources = new JrResources();
+            _activeJrServiceResources = null;
             _TimeclockPunchList = new ObservableCollection<TimeclockCrewmember>();
             _TimeslipList = new ObservableCollection<JrTimeslip>();
             _activeInputHeader = "";
@@ -388,7 +388,7 @@ namespace MELREVIO.ViewModels
             EditTimeslipCommand = new DelegateCommand<JrTimeslip>(ExecuteEditTimeslip, CanEditTimeslip)
                                                .ObservesProperty(() => Status);           
 
-            RollbackStatusCommand = new DelegateCommand(ExecuteRollbackStatus, CanRollbackStatus);
+            RollbackStatusCommand = new DelegateCommand(ExecuteRollbackStatus, CanRollbackStatus).ObservesProperty(() => Status);
 
             ShowTimeslipCommand = new DelegateCommand(ExecuteShowTimeslip, CanShowTimeslip);
             ShowNotesCommand = new DelegateCommand(ExecuteShowNotes, CanShowNotes);
@@ -408,7 +408,7 @@ namespace MELREVIO.ViewModels
         {
 			//
             // Complete working with returned Time Slip, then return
-			if (parameters.GetNavigationMode() == NavigationMode.Back && EditingJrTimeslip != null)
+			if (parameters.GetNavigationMode() == NavigationMode.Back)
             {
                 await PersistTimeslipEdit();
                 return;
@@ -725,7 +725,7 @@ namespace MELREVIO.ViewModels
             OpEditIsEnabled = false;
             CurrentServiceStatusColor = (ActivceJrServiceResources.JrService.IsSkipped) ? SkippedColor : 
 							            (ActivceJrServiceResources.JrService.IsComplete) ? CompleteColor : 
-                                        CompleteColor;
+                                        PartialColor;
 
             //
 			// Set CLOCK IN or CLOCK OUT ---
