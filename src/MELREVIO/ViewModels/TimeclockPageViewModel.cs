@@ -324,7 +324,7 @@ namespace MELREVIO.ViewModels
 			//
 			// PAGE - INITIALIZE ObservableCollection,  
             _jrResourcesList = new ObservableCollection<JrResources>();
-            _activeJrServiceResources = null;
+            _activeJrServiceResources = new JrResources();
             _TimeclockPunchList = new ObservableCollection<TimeclockCrewmember>();
             _TimeslipList = new ObservableCollection<JrTimeslip>();
             _activeInputHeader = "";
@@ -811,6 +811,7 @@ namespace MELREVIO.ViewModels
             if (ActivceJrServiceResources.JrService.IsSkipped)
             {
                 ActivceJrServiceResources.JrService.IsPartial = true;
+                CurrentServiceStatusColor = PartialColor;
                 try
                 {
                     await JrRepository.PersistJrServiceStatusAsync(ActivceJrServiceResources);
