@@ -136,6 +136,14 @@ namespace MELREVIO.Models
             return 0;
         }
 
+        private bool _isSelected;
+        [Ignore]
+        public bool IsSelected
+        {
+            get { return _isSelected; }
+            set { SetProperty(ref this._isSelected, value); }
+        }
+
         [Ignore]
         public string JobReportHeader => this.StopDescription + " - " + WorkDate.ToString("ddd MMM d");
         [Ignore]

@@ -553,8 +553,8 @@ namespace MELREVIO.Models
         public static async Task SetStopStatusAsync(int stopID, string status)
         {
             // load the stop from memory
-            RouteStop rs = GlobalRSL.Instance.RouteStopList.FirstOrDefault(s => s.StopID == stopID);
-            // Throws when the stop is not in memory, which happens if the list holds another day.
+            RouteStop rs = GlobalRSL.Instance.RouteStopList.FirstOrDefault(s => s.StopID == stopID) ?? await RouteStopDB.SelectStopAsync(stopID);
+            // A stop not in memory (another day's, or after a restart) is read from the database.
             if (rs == null) throw new Exception(String.Format("Could not locate RouteStop for ID #{0} !!", stopID));
 
             // save update

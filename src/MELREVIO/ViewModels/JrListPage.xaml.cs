@@ -148,6 +148,9 @@ namespace MELREVIO.ViewModels
 				ShowingJrHeader = "Job Reports for " + SelectedShowJrDate;
 				await InitializeJrListAsync();
 			}
+			// Hiding the context menu clears the row highlight; the commands keep the report.
+			if (args.PropertyName == "JrIsSelected" && !JrIsSelected && _selectedJr != null)
+				_selectedJr.IsSelected = false;
 		}
 
 		public bool JrIsSelected
@@ -164,7 +167,11 @@ namespace MELREVIO.ViewModels
 
 		private void ExecuteJrSelection(JrView jr)
 		{
+			if (SelectedJr != null)
+				SelectedJr.IsSelected = false;
 			SelectedJr = jr;
+			if (SelectedJr != null)
+				SelectedJr.IsSelected = true;
 		}
 
 		private bool CanExecuteJrSelection(JrView jr)
@@ -213,9 +220,8 @@ namespace MELREVIO.ViewModels
 
 		private bool CanExecuteSend()
 		{
-			// Only reports with complete or accepted status can be submitted.
-			return !IsBusy && SelectedJr!=null && 
-				(SelectedJr.Status == StopJrStatus.complete || SelectedJr.Status == StopJrStatus.accepted);
+			// The status rule is JrRepository.SubmitJobReportAsync's, which refuses with the reason.
+			return !IsBusy && SelectedJr!=null;
 		}
 
 		//when the view command is clicked we route to the time page
