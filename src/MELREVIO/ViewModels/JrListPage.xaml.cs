@@ -148,9 +148,6 @@ namespace MELREVIO.ViewModels
 				ShowingJrHeader = "Job Reports for " + SelectedShowJrDate;
 				await InitializeJrListAsync();
 			}
-			// Hiding the context menu clears the row highlight; the commands keep the report.
-			if (args.PropertyName == "JrIsSelected" && !JrIsSelected && _selectedJr != null)
-				_selectedJr.IsSelected = false;
 		}
 
 		public bool JrIsSelected
