@@ -164,7 +164,11 @@ namespace MELREVIO.ViewModels
 
 		private void ExecuteJrSelection(JrView jr)
 		{
+			if (SelectedJr != null)
+				SelectedJr.IsSelected = false;
 			SelectedJr = jr;
+			if (SelectedJr != null)
+				SelectedJr.IsSelected = true;
 		}
 
 		private bool CanExecuteJrSelection(JrView jr)
@@ -213,9 +217,8 @@ namespace MELREVIO.ViewModels
 
 		private bool CanExecuteSend()
 		{
-			// Only reports with complete or accepted status can be submitted.
-			return !IsBusy && SelectedJr!=null && 
-				(SelectedJr.Status == StopJrStatus.complete || SelectedJr.Status == StopJrStatus.accepted);
+			// The status rule is JrRepository.SubmitJobReportAsync's, which refuses with the reason.
+			return !IsBusy && SelectedJr!=null;
 		}
 
 		//when the view command is clicked we route to the time page
