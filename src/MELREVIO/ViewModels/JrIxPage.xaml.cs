@@ -110,8 +110,8 @@ namespace MELREVIO.ViewModels
 			Cyrotor.Services.Logger.BeginContext(str.JrIxPage);
 			Logger.LogInfo("OnNavigatedTo JrIxPageViewModel");
 
-			// The materials key is present only when coming back from the material picker;
-			// otherwise the page is filled from the job report parameters.
+			// The materials key is present only when coming back from the material picker; back
+			// without it keeps the page, otherwise it is filled from the job report parameters.
 			if (parameters.ContainsKey(str.Materials))
 			{
 				List<Material> materialItems = parameters[str.Materials] as List<Material>;
@@ -131,7 +131,7 @@ namespace MELREVIO.ViewModels
 					}
 				}
 			}
-			else
+			else if (parameters.GetNavigationMode() != NavigationMode.Back)
 			{
 				//instantiate and populate the page
 				try
@@ -178,8 +178,7 @@ namespace MELREVIO.ViewModels
 		public Prism.Commands.DelegateCommand<JrIx> MaterialItemDeletedCommand { get; set; }
 		/// <summary>
 		/// Removes the row only from the in-memory list; storage is updated when the list is next
-		/// saved. If it is the last row, the save is skipped because the list is empty, so the
-		/// stored row stays.
+		/// saved.
 		/// </summary>
 		async void ExecuteMaterialItemDeleted(JrIx item)
 		{
@@ -209,7 +208,7 @@ namespace MELREVIO.ViewModels
 		//persist the current jrix
 		private async void PersistJrIx()
 		{
-			if ((_userIfActive) && ActivceJrServiceResources != null && ActivceJrServiceResources.JrServiceMaterial.Count > 0)
+			if ((_userIfActive) && ActivceJrServiceResources != null)
 			{
 				//get a simple list of the current jrix
 				List<JrIx> jrIxList = new List<JrIx>();
@@ -221,10 +220,10 @@ namespace MELREVIO.ViewModels
 				//remove the stored ones
 				try
 				{
-					// Deletes the stored rows keyed by the first item's stop service and budget,
+					// Deletes the stored rows keyed by the task's stop service and budget,
 					// then writes the current list, so deletes and quantity edits are applied
 					// together.
-					await JrRepository.RemoveJrIxForBudgetAsync(ActivceJrServiceResources.JrServiceMaterial[0].StopServiceID,ActivceJrServiceResources.JrServiceMaterial[0].BudgetID);
+					await JrRepository.RemoveJrIxForBudgetAsync(ActivceJrServiceResources.JrService.StopServiceID,ActivceJrServiceResources.JrService.BudgetID);
 
 					//add the new ones
 					await JrRepository.AddToJrIxAsync(jrIxList);

@@ -210,7 +210,7 @@ namespace MELREVIO.ViewModels
                 catch (Exception ex)
                 {
                     Logger.LogError(ex);
-                    await _pageDialogService.DisplayAlertAsync(str.Probems_were_encountered, Logger.FormatContextMessages(str.SelectEligibleServicePage), str.Close);
+                    await _pageDialogService.DisplayAlertAsync(str.Probems_were_encountered, Logger.FormatContextMessages(str.SelectMaterialPage), str.Close);
                 }
             }
             else
