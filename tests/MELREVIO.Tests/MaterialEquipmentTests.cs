@@ -173,7 +173,6 @@ namespace MELREVIO.Tests
         {
             using var t = Start();
             Open(t, "Material");
-            SetQty(t, "Mulch, brown", "1.5");
             SetQty(t, "Mulch, brown", "abc");
             var entry = FindEntry(t.Phone.TopPage, "abc");
             Assert.Equal(Color.Red, entry.TextColor);
