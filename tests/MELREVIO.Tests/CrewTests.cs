@@ -13,19 +13,8 @@ namespace MELREVIO.Tests
 {
     public class CrewTests
     {
-        /// <summary>
-        /// A new process starts with an empty ActiveCrew; the tests share one process, so it is
-        /// emptied before each start and restart.
-        /// </summary>
-        static void NewProcess()
-        {
-            ActiveCrew.Members = new List<Crewmember>();
-            ActiveCrew.AssignedEquipment = new List<Equipment>();
-        }
-
         static TestPhone OpenCrewPage(params string[] settings)
         {
-            NewProcess();
             var t = new TestPhone(true, settings);
             LoginAndOpenCrewPage(t);
             return t;
@@ -40,7 +29,6 @@ namespace MELREVIO.Tests
 
         static void Restart(TestPhone t, params string[] settings)
         {
-            NewProcess();
             t.Restart(settings);
             LoginAndOpenCrewPage(t);
         }

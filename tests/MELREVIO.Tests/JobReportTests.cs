@@ -17,15 +17,10 @@ namespace MELREVIO.Tests
     {
         /// <summary>
         /// Logged in with crew 11 (crew page opened, so the crew is loaded), today's two stops
-        /// fetched by the Route page, back on the menu. The tests share one process, where the
-        /// app's static route list and crew outlive a phone: they are emptied first, as in a new
-        /// process.
+        /// fetched by the Route page, back on the menu.
         /// </summary>
         static TestPhone WithRoute(params string[] settings)
         {
-            GlobalRSL.Instance.RouteStopList.Clear();
-            ActiveCrew.Members = new List<Crewmember>();
-            ActiveCrew.AssignedEquipment = new List<Equipment>();
             var t = new TestPhone(true, new[] { "CrewID=11", "EarliestStartTime=00:00" }.Concat(settings).ToArray());
             t.LoginAsAdmin();
             t.Row("| Crew |");

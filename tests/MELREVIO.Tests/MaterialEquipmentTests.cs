@@ -20,20 +20,8 @@ namespace MELREVIO.Tests
     {
         const int Mulching = 8003, Fertilizing = 8004;
 
-        /// <summary>
-        /// Every phone start runs in this one test process, where the app's static route list
-        /// and crew outlive it; a phone's new process starts with them empty.
-        /// </summary>
-        static void NewProcess()
-        {
-            GlobalRSL.Instance.RouteStopList.Clear();
-            ActiveCrew.Members = new List<Crewmember>();
-            ActiveCrew.AssignedEquipment = new List<Equipment>();
-        }
-
         static TestPhone Start()
         {
-            NewProcess();
             return new TestPhone(true, "CrewID=11", "EarliestStartTime=00:00", "MaterialTrackingEnabled=True", "EquipmentTrackingEnabled=True");
         }
 
@@ -111,7 +99,6 @@ namespace MELREVIO.Tests
             Assert.Equal(new[] { "Fertilizer 24-0-4 (50 lb bag) = 0", "Grass seed, tall fescue (25 lb bag) = 0.5", "Mulch, brown (cu yd) = 0" },
                          StoredMaterial(t, Fertilizing));
 
-            NewProcess();
             t.Restart();
             Open(t, "Material", arrive: false);
             Assert.Contains("entry \"2.5\"", t.Screen);
@@ -144,7 +131,6 @@ namespace MELREVIO.Tests
             t.Do("back");
             Assert.Equal(new[] { "Mower 60in (own) = 2.5", "Trailer 8ft (own) = 1", "Truck 12 (own) = 0" }, StoredEquipment(t, Mulching));
 
-            NewProcess();
             t.Restart();
             Open(t, "Equipment", arrive: false);
             Assert.Contains("entry \"2.5\"", t.Screen);

@@ -33,8 +33,6 @@ namespace MELREVIO.Tests
         /// <summary>Logged in with crew 11, the Photo page opened from the stop menu of its first stop.</summary>
         static TestPhone OnPhotoPage()
         {
-            // The global route list outlives the app in this one process.
-            GlobalRSL.Instance.RouteStopList.Clear();
             var t = new TestPhone(true, "CrewID=11", "EarliestStartTime=00:00");
             t.LoginAsAdmin();
             t.Row("| Route |");

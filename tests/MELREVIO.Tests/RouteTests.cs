@@ -11,18 +11,11 @@ namespace MELREVIO.Tests
         /// <summary>Logged in with crew 11 on the Route page, its two scheduled stops fetched.</summary>
         static TestPhone OnRoute(params string[] settings)
         {
-            ForgetStops();
             var t = new TestPhone(true, new[] { "CrewID=11", "EarliestStartTime=00:00" }.Concat(settings).ToArray());
             t.LoginAsAdmin();
             t.Row("| Route |");
             return t;
         }
-
-        /// <summary>
-        /// The phone stand-in runs every start in this one process, where the global route list
-        /// outlives the app; a phone's new process starts with it empty.
-        /// </summary>
-        static void ForgetStops() => GlobalRSL.Instance.RouteStopList.Clear();
 
         static SQLiteConnection Db(TestPhone t) => new SQLiteConnection(Path.Combine(t.DataDir, "MELREVIO.db3"));
 
@@ -41,7 +34,6 @@ namespace MELREVIO.Tests
                 Assert.Contains(text, t.Screen);
             Assert.Contains("! opened https://maps.google.com/maps?q=400 River Rd", t.Tap("400 River Rd"));
 
-            ForgetStops();
             t.Restart();
             t.LoginAsAdmin();
             t.Row("| Route |");
@@ -138,7 +130,6 @@ namespace MELREVIO.Tests
         [Fact]
         public void WithAutoNavigateAnEmptyDayGoesOnToBuildTheRouteOnlyOnArrival()
         {
-            ForgetStops();
             using var t = new TestPhone(true, "CrewID=13", "EarliestStartTime=00:00", "AutoNavigate2BuildRoute=True");
             t.LoginAsAdmin();
             t.Row("| Route |");

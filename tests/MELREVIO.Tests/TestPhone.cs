@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using MELREVIO.Host;
+using MELREVIO.Models;
 using Microsoft.AspNetCore.Builder;
 using Xunit;
 
@@ -30,10 +32,24 @@ namespace MELREVIO.Tests
             Api = $"http://127.0.0.1:{port}/api/";
             if (withServer)
                 Server = StartServer(port);
+            NewProcess();
             Phone = Phone.Start(DataDir, new[] { "API=" + Api }.Concat(settings).ToArray());
             // A wider quiet window than the default, so a busy test machine does not take a pause
             // between two awaited steps for the end of a command.
             Phone.Quiet = TimeSpan.FromMilliseconds(300);
+        }
+
+        /// <summary>
+        /// Every phone starts in this one test process, where the app's static route list and
+        /// crew outlive it; a phone's new process starts with them empty.
+        /// </summary>
+        static void NewProcess()
+        {
+            GlobalRSL.Instance.RouteStopList.Clear();
+            ActiveCrew.Members = new List<Crewmember>();
+            ActiveCrew.AssignedEquipment = new List<Equipment>();
+            ActiveCrew.Crewname = "";
+            ActiveCrew.CrewID = 0;
         }
 
         public static int FreePort()
@@ -56,6 +72,7 @@ namespace MELREVIO.Tests
         public void Restart(params string[] settings)
         {
             Phone.Dispose();
+            NewProcess();
             Phone = Phone.Start(DataDir, settings);
             Phone.Quiet = TimeSpan.FromMilliseconds(300);
         }

@@ -24,21 +24,10 @@ namespace MELREVIO.Tests
         /// <summary>Logs in as admin with crew 11 and opens the route list.</summary>
         static TestPhone Start(params string[] settings)
         {
-            NewProcess();
             var t = new TestPhone(true, Crew.Concat(settings).ToArray());
             t.LoginAsAdmin();
             t.Row("| Route |");
             return t;
-        }
-
-        /// <summary>
-        /// Every phone start runs in this one test process, where the app's static route list
-        /// and crew outlive it; a phone's new process starts with them empty.
-        /// </summary>
-        static void NewProcess()
-        {
-            GlobalRSL.Instance.RouteStopList.Clear();
-            ActiveCrew.Members = new System.Collections.Generic.List<Crewmember>();
         }
 
         static void OpenTimeEntry(TestPhone t, string stop)
@@ -136,7 +125,6 @@ namespace MELREVIO.Tests
                 }
 
                 // Shown again from the route after a restart, the report is as it was left.
-                NewProcess();
                 t.Restart();
                 t.LoginAsAdmin();
                 t.Row("| Route |");
@@ -262,7 +250,6 @@ namespace MELREVIO.Tests
             server.StartAsync().GetAwaiter().GetResult();
             try
             {
-                NewProcess();
                 using var t = new TestPhone(false, Crew.Concat(new[] { $"API=http://127.0.0.1:{port}/api/" }).ToArray());
                 t.LoginAsAdmin();
                 t.Row("| Route |");
