@@ -84,6 +84,10 @@ namespace MELREVIO.Host
             var properties = Load();
             foreach (var pair in values)
                 properties[pair.Key] = pair.Value;
+            // The app's API setting points at the server stand-in on this machine unless given, so
+            // no start calls the fixed server address that the app names as its default.
+            if (!properties.ContainsKey("API"))
+                properties["API"] = "http://127.0.0.1:2859/api/";
             Save(properties);
         }
 
