@@ -177,6 +177,18 @@ namespace MELREVIO.Tests
         }
 
         [Fact]
+        public void ASkippedStopsReportOutlivesARestartAndIsSent()
+        {
+            using var t = WithRoute();
+            t.Row("| Route |");
+            t.Row("Riverside");
+            t.Tap("Skip");
+            t.Restart();
+            t.LoginAsAdmin();
+            Assert.Contains("The status is now Accepted", Send(t, "Riverside"));
+        }
+
+        [Fact]
         public void MaterialAndEquipmentArePostedOnlyWithTheirTrackingSettingOn()
         {
             using var t = WithRoute("MaterialTrackingEnabled=True", "EquipmentTrackingEnabled=True");

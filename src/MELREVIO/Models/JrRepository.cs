@@ -45,9 +45,10 @@ namespace MELREVIO.Models
         public static async Task<JrView> CreateJobReportFromStopAsync (int crewID, RouteStop stop, string stopJrStatus)
         {
             // Times start at DateTime.MinValue to mean not yet recorded, and strings start empty
-            // rather than null.
+            // rather than null. LeaveFor starts at the stop's work date (its time of day, 00:00,
+            // still reads as not recorded), so the startup purge keeps a report not yet started.
             Jr jr = new Jr { StopID = stop.StopID, CrewID = crewID, 
-                             LeaveFor = DateTime.MinValue, Arrive = DateTime.MinValue, Depart = DateTime.MinValue, ReturnTimeMinutes=0, 
+                             LeaveFor = stop.WorkDate, Arrive = DateTime.MinValue, Depart = DateTime.MinValue, ReturnTimeMinutes=0, 
                              BreakTimeMinutes=0, GpsLongitude="", GpsLattitude="", Notes=""  };
             await JrDB.AddJrAsync(jr);
 
