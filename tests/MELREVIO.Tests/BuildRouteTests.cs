@@ -40,8 +40,6 @@ namespace MELREVIO.Tests
             t.Tap(button);
         }
 
-        static SQLiteConnection Db(TestPhone t) => new SQLiteConnection(Path.Combine(t.DataDir, "MELREVIO.db3"));
-
         static string[] Tasks(SQLiteConnection db, int contractID) =>
             db.Table<RouteStop>().Where(s => s.ContractID == contractID).ToList()
               .SelectMany(s => db.Table<StopService>().Where(ss => ss.StopID == s.StopID).ToList())
@@ -58,7 +56,7 @@ namespace MELREVIO.Tests
             AddServices(t, "Riverside Office Park", "[OK]", "Mulch beds", "Fertilize turf");
             t.Do("back");
             Assert.Contains("Riverside Office Park | Pending", t.Screen);
-            using (var db = Db(t))
+            using (var db = t.Db())
             {
                 var stop = db.Table<RouteStop>().Single(s => s.ContractID == 2002);
                 Assert.Equal(StopJrStatus.pending, stop.Status);
@@ -80,13 +78,13 @@ namespace MELREVIO.Tests
             t.Tap("Add");
             AddServices(t, "Maple Court HOA", "[OK]", "Mowing");
             AddServices(t, "Maple Court HOA", "[Cancel]", "Edging");
-            using (var db = Db(t))
+            using (var db = t.Db())
                 Assert.Equal(new[] { "Mowing" }, Tasks(db, 2001));
 
             // The checklist opens with nothing checked, so only Edging is added.
             AddServices(t, "Maple Court HOA", "[OK]", "Edging");
             Assert.DoesNotContain("ALERT", t.Screen);
-            using (var db = Db(t))
+            using (var db = t.Db())
             {
                 Assert.Single(db.Table<RouteStop>().Where(s => s.ContractID == 2001).ToList());
                 Assert.Equal(new[] { "Edging", "Mowing" }, Tasks(db, 2001));
@@ -104,7 +102,7 @@ namespace MELREVIO.Tests
             t.Tap("Add");
             t.Do("back");
             // A service of another crew, stored beside the server's.
-            using (var db = Db(t))
+            using (var db = t.Db())
                 db.Insert(new EligibleService { CrewID = 12, ContractID = 2103, StopDescription = "Oak Park", StopDetails = "Oak Ave", Task = "Curb repair" });
             t.Tap("Add");
             Assert.Contains("list (4 rows)", t.Screen);
@@ -128,7 +126,7 @@ namespace MELREVIO.Tests
         public void RefreshReplacesTheStoredServicesWithTheServers()
         {
             using var t = OnRoutePage();
-            using (var db = Db(t))
+            using (var db = t.Db())
                 db.Insert(new EligibleService { CrewID = 11, ContractID = 9, StopDescription = "Old Depot", Task = "Sweep" });
             t.Tap("Add");
             // Stored services are used as they are.
@@ -138,7 +136,7 @@ namespace MELREVIO.Tests
             t.Tap("Refresh");
             Assert.Contains("list (4 rows)", t.Screen);
             Assert.DoesNotContain("Old Depot", t.Screen);
-            using (var db = Db(t))
+            using (var db = t.Db())
                 Assert.Equal(6, db.Table<EligibleService>().Count());
         }
 

@@ -38,7 +38,7 @@ namespace MELREVIO.Tests
 
         static List<(int, string)> DbCrew(TestPhone t)
         {
-            using var db = new SQLiteConnection(Path.Combine(t.DataDir, "MELREVIO.db3"));
+            using var db = t.Db();
             return db.Query<Crewmember>("SELECT * FROM Crewmember ORDER BY CrewMemberPxID").Select(m => (m.CrewMemberPxID, m.Status)).ToList();
         }
 
@@ -100,7 +100,7 @@ namespace MELREVIO.Tests
             t.Do("alert accept");
             Assert.Contains("2: Tom D. | Standard", t.Screen);
             Assert.Contains("3 crew members: 3 active, 0 absent, 0 added", t.Screen);
-            using (var db = new SQLiteConnection(Path.Combine(t.DataDir, "MELREVIO.db3")))
+            using (var db = t.Db())
                 Assert.Equal(5, db.ExecuteScalar<int>("SELECT count(*) FROM Employee"));
 
             t.Tap("> Add]");
@@ -150,7 +150,7 @@ namespace MELREVIO.Tests
             // A later login the same day keeps the crew as the user left it.
             t.Row("Tom D.");
             t.Tap("Set Status");
-            Restart(t, "CrewCheck=" + DateTime.Now.ToString("s"));
+            Restart(t);
             Assert.Equal(new[] { "0: Alan B. | Standard", "1: Grace E. | Addition", "2: Maria C. | Standard", "3: Tom D. | Standard" }, Rows(t, "Alan B."));
             Assert.Empty(t.Phone.Errors);
         }

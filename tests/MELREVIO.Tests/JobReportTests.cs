@@ -58,11 +58,9 @@ namespace MELREVIO.Tests
         static List<(string Route, System.Text.Json.Nodes.JsonNode Body)> Posts(TestPhone t) =>
             t.Server.Services.GetRequiredService<CisStore>().Posts.Where(p => p.Route != "CIS_Sys/Log").ToList();
 
-        static SQLiteConnection Db(TestPhone t) => new SQLiteConnection(Path.Combine(t.DataDir, "MELREVIO.db3"));
-
         static (int JrID, string Status) Stored(TestPhone t, int stopID)
         {
-            using var db = Db(t);
+            using var db = t.Db();
             return (db.ExecuteScalar<int>("SELECT JrID FROM Jr WHERE StopID = ?", stopID),
                     db.ExecuteScalar<string>("SELECT Status FROM RouteStop WHERE StopID = ?", stopID));
         }
@@ -220,7 +218,7 @@ namespace MELREVIO.Tests
             int mapleID = Report(1, StopJrStatus.complete).StopID;
             int riversideID = Report(2, StopJrStatus.complete).StopID;
             // The server stand-in refuses (JrID 0) a report without a stop.
-            using (var db = Db(t))
+            using (var db = t.Db())
             {
                 db.Execute("UPDATE RouteStop SET StopID = 0 WHERE StopID = ?", mapleID);
                 db.Execute("UPDATE Jr SET StopID = 0 WHERE StopID = ?", mapleID);

@@ -36,11 +36,9 @@ namespace MELREVIO.Tests
             return screen;
         }
 
-        static SQLiteConnection Db(TestPhone t) => new SQLiteConnection(Path.Combine(t.DataDir, "MELREVIO.db3"));
-
         static int[] Ids(TestPhone t, string sql)
         {
-            using var db = Db(t);
+            using var db = t.Db();
             return db.QueryScalars<int>(sql).OrderBy(i => i).ToArray();
         }
 
@@ -98,7 +96,7 @@ namespace MELREVIO.Tests
         {
             // Crew 13 has no materials on the server: the stored list stays.
             using var t = OpenMaintenance(true, "CrewID=13");
-            using (var db = Db(t))
+            using (var db = t.Db())
                 db.Execute("INSERT INTO Material (CatalogItemID, ItemDescription) VALUES (999, 'Old stock')");
             Refresh(t, "Refresh Crew Eligible Materials");
             Assert.Equal(new[] { 999 }, Ids(t, "SELECT CatalogItemID FROM Material"));
@@ -111,7 +109,7 @@ namespace MELREVIO.Tests
 
             // Without the server the connectivity check fails and nothing is fetched.
             await t.Server.StopAsync();
-            using (var db = Db(t))
+            using (var db = t.Db())
                 db.Execute("DELETE FROM Material WHERE CatalogItemID <> 401");
             t.Tap("Refresh Crew Eligible Materials");
             var screen = Until(t, "ALERT");
@@ -139,7 +137,7 @@ namespace MELREVIO.Tests
         public void TimesheetsGroupByStopOpenAndCloseOnTapAndRefreshDoesNotDuplicate()
         {
             using var t = OpenMaintenance(false);
-            using (var db = Db(t))
+            using (var db = t.Db())
             {
                 SeedStop(db, 1, 0, "Mowing");
                 SeedStop(db, 2, 0, "Mulch beds");
@@ -169,7 +167,7 @@ namespace MELREVIO.Tests
         public void ClearsAskFirstThenPurgeOnlyWhatIsOlderThanThreeDays()
         {
             using var t = OpenMaintenance(false, "MaterialTrackingEnabled=True");
-            using (var db = Db(t))
+            using (var db = t.Db())
             {
                 SeedStop(db, 1, 5, "Mowing");
                 SeedStop(db, 2, 2, "Edging");

@@ -45,25 +45,23 @@ namespace MELREVIO.Tests
 
         static string Delete(TestPhone t, string item) => t.Do($"tap {t.Number(item) + 2}");
 
-        static SQLiteConnection Db(TestPhone t) => new SQLiteConnection(Path.Combine(t.DataDir, "MELREVIO.db3"));
-
         static string Line(string item, double qty) => item + " = " + qty.ToString(CultureInfo.InvariantCulture);
 
         static string[] StoredMaterial(TestPhone t, int budgetID)
         {
-            using var db = Db(t);
+            using var db = t.Db();
             return db.Table<JrIx>().Where(x => x.BudgetID == budgetID).ToList().Select(x => Line(x.ItemDescription, x.QtyUsed)).OrderBy(s => s).ToArray();
         }
 
         static string[] StoredEquipment(TestPhone t, int budgetID)
         {
-            using var db = Db(t);
+            using var db = t.Db();
             return db.Table<JrCe>().Where(x => x.BudgetID == budgetID).ToList().Select(x => Line(x.ItemDescription, x.QtyUsed)).OrderBy(s => s).ToArray();
         }
 
         static void InsertLocal(TestPhone t, object row)
         {
-            using var db = Db(t);
+            using var db = t.Db();
             db.Insert(row);
         }
 

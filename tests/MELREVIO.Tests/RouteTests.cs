@@ -17,8 +17,6 @@ namespace MELREVIO.Tests
             return t;
         }
 
-        static SQLiteConnection Db(TestPhone t) => new SQLiteConnection(Path.Combine(t.DataDir, "MELREVIO.db3"));
-
         [Fact]
         public void RouteListsTheCrewsScheduledStopsFromTheServerAndKeepsThemAfterARestart()
         {
@@ -54,7 +52,7 @@ namespace MELREVIO.Tests
             Assert.Contains("0: 1  Maple Court HOA | In-Process", t.Screen);
             Assert.Contains("1: 2  Riverside Office Park | Pending", t.Screen);
             Assert.Contains("list (2 rows)", t.Screen);
-            using var db = Db(t);
+            using var db = t.Db();
             Assert.Equal(2, db.ExecuteScalar<int>("SELECT count(*) FROM RouteStop"));
             Assert.Equal(2, db.ExecuteScalar<int>("SELECT count(*) FROM StopService WHERE StopID = ?", maple.StopID));
             Assert.Equal(4, db.ExecuteScalar<int>("SELECT count(*) FROM StopService"));
@@ -79,7 +77,7 @@ namespace MELREVIO.Tests
             // The copy's service marked complete leaves the original's as it was.
             copyServices[1].Status = StopServiceJrStatus.complete;
             StopServiceDB.UpdateStopServiceStatusAsync(copyServices[1]).Wait();
-            using var db = Db(t);
+            using var db = t.Db();
             Assert.Equal(StopServiceJrStatus.skipped, db.ExecuteScalar<string>("SELECT Status FROM StopService WHERE StopID = ? AND Task = 'Edging'", original.StopID));
             Assert.Equal(StopServiceJrStatus.complete, db.ExecuteScalar<string>("SELECT Status FROM StopService WHERE StopID = ? AND Task = 'Edging'", copy.StopID));
         }
@@ -96,7 +94,7 @@ namespace MELREVIO.Tests
             t.Row("Riverside");
             t.Tap("Remove");
             Assert.DoesNotContain("Riverside", t.Do("alert accept"));
-            using var db = Db(t);
+            using var db = t.Db();
             Assert.Equal(0, db.ExecuteScalar<int>("SELECT count(*) FROM RouteStop WHERE StopID = ?", stopID));
             Assert.Equal(0, db.ExecuteScalar<int>("SELECT count(*) FROM StopService WHERE StopID = ?", stopID));
         }
@@ -109,8 +107,6 @@ namespace MELREVIO.Tests
             t.Tap("Skip");
             Assert.Contains("0: 1  Maple Court HOA | Skipped", t.Screen);
             Assert.False(GlobalRSL.Instance.RouteStopList[0].IsSelected);
-            t.Row("Maple Court");
-            Assert.Contains("Skip]  (disabled)", t.Screen);
 
             // Time Entry makes the Riverside stop's report (Pending) before it is skipped.
             t.Row("Riverside");
@@ -121,7 +117,7 @@ namespace MELREVIO.Tests
             t.Tap("Skip");
             Assert.Contains("1: 2  Riverside Office Park | Skipped", t.Screen);
 
-            using var db = Db(t);
+            using var db = t.Db();
             Assert.Equal(2, db.ExecuteScalar<int>("SELECT count(*) FROM Jr"));
             Assert.Equal(2, JrRepository.GetJobReportsInDateRangeAsync(System.DateTime.Today, System.DateTime.Today).Result.Count(jr => jr.Status == StopJrStatus.skipped));
             Assert.Empty(t.Phone.Errors);

@@ -10,8 +10,6 @@ namespace MELREVIO.Tests
 {
     public class SettingsTests
     {
-        static SQLiteConnection Db(TestPhone t) => new SQLiteConnection(Path.Combine(t.DataDir, "MELREVIO.db3"));
-
         static void PickCrew(TestPhone t, int index) => t.Do($"pick {t.Number("picker")} {index}");
 
         static void OpenSettings(TestPhone t)
@@ -38,7 +36,7 @@ namespace MELREVIO.Tests
 
             Assert.Equal("MainPage", t.PageName);
             Assert.Equal(api, RestService.RoutePrefix);
-            using (var db = Db(t))
+            using (var db = t.Db())
             {
                 Assert.Equal(new[] { 11, 12 }, db.Table<Crew>().Select(c => c.CrewID).OrderBy(i => i).ToArray());
                 Assert.Equal(new[] { 101, 102, 103 }, db.Table<Crewmember>().Select(c => c.CrewMemberPxID).OrderBy(i => i).ToArray());
@@ -59,7 +57,7 @@ namespace MELREVIO.Tests
             t.LoginAsAdmin();
             int stops = GlobalRSL.Instance.RouteStopList.Count;
             Assert.True(stops > 0);
-            using (var db = Db(t))
+            using (var db = t.Db())
             {
                 db.Insert(new Jr { StopID = GlobalRSL.Instance.RouteStopList[0].StopID, CrewID = 11, LeaveFor = DateTime.Now.AddHours(-1) });
                 db.Insert(new JrPx { StopID = GlobalRSL.Instance.RouteStopList[0].StopID, CrewID = 11, PxID = 101 });
@@ -72,7 +70,7 @@ namespace MELREVIO.Tests
             Assert.Equal("MainPage", t.PageName);
             Assert.Equal(11, App.AS.CrewID);
             Assert.Equal(stops, GlobalRSL.Instance.RouteStopList.Count);
-            using (var db = Db(t))
+            using (var db = t.Db())
                 Assert.Equal(1, db.Table<JrPx>().Count());
 
             OpenSettings(t);
@@ -82,7 +80,7 @@ namespace MELREVIO.Tests
             t.Do("alert accept");
             Assert.Equal((12, "South Crew"), (App.AS.CrewID, App.AS.Crewname));
             Assert.Empty(GlobalRSL.Instance.RouteStopList);
-            using (var db = Db(t))
+            using (var db = t.Db())
             {
                 Assert.Equal(0, db.Table<RouteStop>().Count());
                 Assert.Equal(0, db.Table<Jr>().Count() + db.Table<JrPx>().Count());
@@ -113,7 +111,7 @@ namespace MELREVIO.Tests
         public void WithTheServerDownTheCachedCrewsAreOffered()
         {
             using var t = new TestPhone(false, "CrewID=12", "Crew=South Crew");
-            using (var db = Db(t))
+            using (var db = t.Db())
                 db.InsertAll(new[] { new Crew { CrewID = 11, CrewName = "North Crew" }, new Crew { CrewID = 12, CrewName = "South Crew" } });
             t.LoginAsAdmin();
             OpenSettings(t);

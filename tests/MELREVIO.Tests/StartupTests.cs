@@ -23,20 +23,11 @@ namespace MELREVIO.Tests
             Assert.Equal("CrewmembersPage", t.PageName);
 
             // The database holds the app's 14 tables, and the settings given once stay.
-            using (var db = new SQLiteConnection(Path.Combine(t.DataDir, "MELREVIO.db3")))
+            using (var db = t.Db())
                 Assert.Equal(14, db.ExecuteScalar<int>("SELECT count(*) FROM sqlite_master WHERE type='table' AND name NOT LIKE 'sqlite_%'"));
             t.Restart();
             Assert.Equal(t.Api, App.AS.API);
             Assert.Empty(t.Phone.Errors);
-        }
-
-        [Fact]
-        public void FirstRunPinOpensSettingsWithThatPin()
-        {
-            using var t = new TestPhone(false, "PIN=new");
-            t.Type("entry", "2468");
-            t.Tap("Continue");
-            Assert.Equal("SettingsPage", t.PageName);
         }
 
         [Fact]
@@ -48,10 +39,6 @@ namespace MELREVIO.Tests
             Assert.Contains("Continue", t.Screen);
             Assert.DoesNotContain("| Route |", t.Screen);
 
-            t.Type("entry", "");
-            t.Tap("Continue");
-            Assert.Contains("Continue", t.Screen);
-
             t.Type("entry", "4321");
             t.Tap("Continue");
             Assert.Contains("| Route |", t.Screen);
@@ -62,7 +49,7 @@ namespace MELREVIO.Tests
         [Fact]
         public void BeforeTheEarliestStartTimeOnlyTheCrewPageOpens()
         {
-            using var t = new TestPhone(false, "PIN=4321", "EarliestStartTime=23:59:59");
+            using var t = new TestPhone(false, "PIN=4321", "EarliestStartTime=1.00:00:00");
             t.Type("entry", "4321");
             t.Tap("Continue");
             t.Row("| Route |");

@@ -50,6 +50,9 @@ namespace MELREVIO.Tests
             ActiveCrew.AssignedEquipment = new List<Equipment>();
             ActiveCrew.Crewname = "";
             ActiveCrew.CrewID = 0;
+            Cyrotor.Services.Logger._logEntries.Clear();
+            Cyrotor.Services.Logger._logContextList.Clear();
+            Cyrotor.Services.Logger._context = "";
         }
 
         public static int FreePort()
@@ -68,9 +71,10 @@ namespace MELREVIO.Tests
             return app;
         }
 
-        /// <summary>Stops the phone and starts it again on the same data folder.</summary>
+        /// <summary>Leaves the app (it goes to sleep), stops the phone and starts it again on the same data folder.</summary>
         public void Restart(params string[] settings)
         {
+            Phone.Sleep();
             Phone.Dispose();
             NewProcess();
             Phone = Phone.Start(DataDir, settings);
@@ -114,6 +118,9 @@ namespace MELREVIO.Tests
         }
 
         public string PageName => Phone.TopPage.GetType().Name;
+
+        /// <summary>The app's database in the phone's data folder.</summary>
+        public SQLite.SQLiteConnection Db() => new SQLite.SQLiteConnection(Path.Combine(DataDir, "MELREVIO.db3"));
 
         /// <summary>Logs in with the admin PIN, which has every right.</summary>
         public void LoginAsAdmin()

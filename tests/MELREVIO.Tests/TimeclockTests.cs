@@ -61,8 +61,6 @@ namespace MELREVIO.Tests
         static bool Enabled(TestPhone t, string text) =>
             !t.Screen.Split('\n').First(l => l.Contains(text)).Contains("(disabled)");
 
-        static SQLiteConnection Db(TestPhone t) => new SQLiteConnection(Path.Combine(t.DataDir, "MELREVIO.db3"));
-
         static CisStore Store(WebApplication server) => server.Services.GetRequiredService<CisStore>();
 
         /// <summary>The colour of the active service's status text (the label spanning four columns).</summary>
@@ -107,7 +105,7 @@ namespace MELREVIO.Tests
                 Assert.Equal("Completed", Status(t));
                 Assert.False(Enabled(t, "[Clock In]"));
 
-                using (var db = Db(t))
+                using (var db = t.Db())
                 {
                     var slips = db.Table<JrTimeslip>().ToList();
                     Assert.Equal(new[] { "Alan Brooks", "Maria Chen" }, slips.Select(s => s.Crewmember).OrderBy(n => n));
@@ -159,7 +157,7 @@ namespace MELREVIO.Tests
             Assert.Contains("ALERT Maple Court HOA: Leave Time CANNOT be earlier than Arrive Time!", t.Screen);
             t.Do("alert cancel");
             Assert.Equal("Open", Status(t));
-            using var db = Db(t);
+            using var db = t.Db();
             Assert.Equal(DateTime.MinValue, db.Table<Jr>().Single().Depart);
         }
 
@@ -200,7 +198,7 @@ namespace MELREVIO.Tests
             t.Do("type " + t.Phone.Screen().Last(l => l.Contains("time ")).Trim().Split(' ')[0] + " 12:08");
             t.Do("back");
             Assert.Contains("10:00 AM  -  12:15 PM | 2 Hrs. 15 Min.", t.Screen);
-            using var db = Db(t);
+            using var db = t.Db();
             var slip = db.Table<JrTimeslip>().Single();
             Assert.Equal((new TimeSpan(10, 0, 0), new TimeSpan(12, 15, 0)), (slip.ClockIn, slip.ClockOut));
         }
@@ -230,7 +228,7 @@ namespace MELREVIO.Tests
             Assert.Equal("TimeslipListPage", t.PageName);
             Assert.Contains("8:00 AM  -  10:45 AM | 2 Hrs. 45 Min.", t.Screen);
 
-            using var db = Db(t);
+            using var db = t.Db();
             var slip = db.Table<JrTimeslip>().Single(s => s.Crewmember == "Alan Brooks");
             Assert.Equal((new TimeSpan(8, 0, 0), new TimeSpan(10, 45, 0)), (slip.ClockIn, slip.ClockOut));
             var px = db.Table<JrPx>().Single(p => p.PxID == slip.CrewmemberPxID && p.StopServiceID == slip.StopServiceID);
@@ -260,7 +258,7 @@ namespace MELREVIO.Tests
                 Assert.DoesNotContain("[Arrive]", t.Screen);
 
                 Punch(t, "Alan Brooks", "[Clock In]");
-                using (var db = Db(t))
+                using (var db = t.Db())
                 {
                     var slip = db.Table<JrTimeslip>().Single();
                     Assert.Equal("Shop time", slip.Task);

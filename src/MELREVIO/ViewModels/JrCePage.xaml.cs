@@ -107,7 +107,7 @@ namespace MELREVIO.ViewModels
 
 			Cyrotor.Services.Logger.BeginContext(str.JrCePage);
 			Logger.LogInfo("OnNavigatedTo JrCePageViewModel");
-			//check to see if this is a return with new equipment; back without it keeps the page
+			//check to see if this is a return with new equipment
 			if (parameters.ContainsKey(str.Equipment))
 			{
 				equipmentItems = parameters[str.Equipment] as List<Equipment>;

@@ -123,12 +123,12 @@ namespace MELREVIO.ViewModels
             // rights.
             if (App.AS.CanAccessStatus || InitialSetup)
             {
-                menuItems.Add(new MenuItem { Title = str.System_Maintenance, FontImage = "\uF0ED", Details = str.Refresh_System_Information, NavigationKey = "MaintenancePage" });
+                menuItems.Add(new MenuItem { Title = Resx.AppResources.System_Maintenance, FontImage = "\uF0ED", Details = Resx.AppResources.Refresh_System_Information, NavigationKey = "MaintenancePage" });
             }
 
             if (App.AS.CanAccessSettings || InitialSetup)
             {
-                menuItems.Add(new MenuItem { Title = str.Settings, FontImage = "\uF013", Details = str.Settings_Details, NavigationKey = "SettingsPage" });
+                menuItems.Add(new MenuItem { Title = Resx.AppResources.Settings, FontImage = "\uF013", Details = Resx.AppResources.Settings_Details, NavigationKey = "SettingsPage" });
             }
 
             AppMenuItems = menuItems;

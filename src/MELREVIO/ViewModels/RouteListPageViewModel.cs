@@ -42,9 +42,7 @@ namespace MELREVIO.ViewModels
             ShowStopCommand = NewStopCommand(() => NavigateWithStop(str.RouteStopPage));
             PhotoCommand = NewStopCommand(() => NavigateWithStop(str.SelectPhotoPage));
             ReturnVisitCommand = NewStopCommand(ExecuteReturnVisit);
-            SkipStopCommand = new DelegateCommand(ExecuteSkipStop, CanSkipStop)
-                .ObservesProperty(() => SelectedRouteStop)
-                .ObservesProperty(() => IsBusy);
+            SkipStopCommand = NewStopCommand(ExecuteSkipStop);
             RemoveStopCommand = NewStopCommand(ExecuteRemoveStop);
 
             // The order here is the order of the context menu.
@@ -235,16 +233,6 @@ namespace MELREVIO.ViewModels
             }
             this.IsBusy = false;
             Logger.EndContext(str.RouteListPage);
-        }
-
-        /// <summary>
-        /// Only a stop not yet worked on can be skipped.
-        /// </summary>
-        private bool CanSkipStop()
-        {
-            if (null == SelectedRouteStop)
-                return false;
-            return !IsBusy && (SelectedRouteStop.Status == StopJrStatus.pending || SelectedRouteStop.Status == StopJrStatus.open);
         }
 
         public DelegateCommand RemoveStopCommand { get; set; }

@@ -65,8 +65,8 @@ namespace MELREVIO.ViewModels
                 {
                     Logger.LogError("Edit Timeslip - Updating TIMESLIP" + e.Message);
                     await _pageDialogService.DisplayAlertAsync("Editing Timeslip", "Edit Timeslip - Updating TIMESLIP" + e.Message, str.Close);
+                    await Logger.SubmitLogEnties();
                 }
-                await Logger.SubmitLogEnties();
                 _editingJrTimeslip = null;
                 IsBusy = false;
                 return;
