@@ -15,14 +15,6 @@ namespace MELREVIO.Tests
     /// </summary>
     public class BuildRouteTests
     {
-        static TestPhone OnRoutePage(params string[] settings)
-        {
-            var t = new TestPhone(true, new[] { "CrewID=11", "EarliestStartTime=00:00" }.Concat(settings).ToArray());
-            t.LoginAsAdmin();
-            t.Row("| Route |");
-            return t;
-        }
-
         static void RemoveFromRoute(TestPhone t, string stop)
         {
             t.Row(stop);
@@ -48,7 +40,7 @@ namespace MELREVIO.Tests
         [Fact]
         public void CheckedServicesOfAStopPutItOnTodaysRouteWithThem()
         {
-            using var t = OnRoutePage("MaterialTrackingEnabled=True");
+            using var t = TestPhone.OnRoute("MaterialTrackingEnabled=True");
             RemoveFromRoute(t, "Riverside Office Park");
             t.Tap("Add");
             Assert.Equal("SelectEligibleServicePage", t.PageName);
@@ -73,7 +65,7 @@ namespace MELREVIO.Tests
         [Fact]
         public void AServiceAddedLaterJoinsItsStopAndCancelAddsNothing()
         {
-            using var t = OnRoutePage("EquipmentTrackingEnabled=True");
+            using var t = TestPhone.OnRoute("EquipmentTrackingEnabled=True");
             RemoveFromRoute(t, "Maple Court HOA");
             t.Tap("Add");
             AddServices(t, "Maple Court HOA", "[OK]", "Mowing");
@@ -98,7 +90,7 @@ namespace MELREVIO.Tests
         [Fact]
         public void SearchTextAndTheAllServicesToggleFilterTheStops()
         {
-            using var t = OnRoutePage();
+            using var t = TestPhone.OnRoute();
             t.Tap("Add");
             t.Do("back");
             // A service of another crew, stored beside the server's.
@@ -125,7 +117,7 @@ namespace MELREVIO.Tests
         [Fact]
         public void RefreshReplacesTheStoredServicesWithTheServers()
         {
-            using var t = OnRoutePage();
+            using var t = TestPhone.OnRoute();
             using (var db = t.Db())
                 db.Insert(new EligibleService { CrewID = 11, ContractID = 9, StopDescription = "Old Depot", Task = "Sweep" });
             t.Tap("Add");
@@ -143,7 +135,7 @@ namespace MELREVIO.Tests
         [Fact]
         public async System.Threading.Tasks.Task NotConnectedThePageSaysSoInsteadOfLoading()
         {
-            using var t = OnRoutePage();
+            using var t = TestPhone.OnRoute();
             await t.Server.StopAsync();
             t.Tap("Add");
             Assert.Contains("ALERT Verify Connectivity: The network is not active.", t.Screen);

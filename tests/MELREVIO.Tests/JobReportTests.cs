@@ -56,7 +56,7 @@ namespace MELREVIO.Tests
         }
 
         static List<(string Route, System.Text.Json.Nodes.JsonNode Body)> Posts(TestPhone t) =>
-            t.Server.Services.GetRequiredService<CisStore>().Posts.Where(p => p.Route != "CIS_Sys/Log").ToList();
+            t.Store.Posts.Where(p => p.Route != "CIS_Sys/Log").ToList();
 
         static (int JrID, string Status) Stored(TestPhone t, int stopID)
         {
@@ -142,7 +142,7 @@ namespace MELREVIO.Tests
             Assert.Equal("ALERT Submit Job Report: Completed OK. The status is now Accepted  [cancel: Close]", Send(t, "Maple Court"));
             Assert.Equal(new[] { "CIS_Jr", "CIS_Jr/Timesheet", "CIS_Jr/Timeslip", "CIS_Jr/Service" }, Posts(t).Select(p => p.Route));
             Assert.Equal("Completed", (string)Posts(t)[0].Body["Status"]);
-            int jrID = t.Server.Services.GetRequiredService<CisStore>().JobReports.Keys.Single();
+            int jrID = t.Store.JobReports.Keys.Single();
             Assert.All(Posts(t).Skip(1), p => Assert.All(p.Body.AsArray(), row => Assert.Equal(jrID, (int)row["JrID"])));
             Assert.Equal((jrID, StopJrStatus.accepted), Stored(t, stopID));
             Assert.Contains("0: Maple Court HOA - " + DateTime.Today.ToString("ddd MMM d") + " | Accepted", t.Screen);
@@ -203,7 +203,7 @@ namespace MELREVIO.Tests
             Assert.Equal(402, (int)Posts(t)[2].Body[0]["CatalogItemID"]);
             Assert.Equal(302, (int)Posts(t)[3].Body[0]["CeID"]);
 
-            t.Server.Services.GetRequiredService<CisStore>().Posts.Clear();
+            t.Store.Posts.Clear();
             App.AS.MaterialTrackingEnabled = false;
             App.AS.EquipmentTrackingEnabled = false;
             t.Do("back");

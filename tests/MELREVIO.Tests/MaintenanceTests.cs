@@ -43,7 +43,7 @@ namespace MELREVIO.Tests
         }
 
         static int[] ServerIds(TestPhone t, string key, string idField) =>
-            t.Server.Services.GetRequiredService<CisStore>().CrewList(11, key, false)
+            t.Store.CrewList(11, key, false)
                 .Select(n => (int)n[idField]).OrderBy(i => i).ToArray();
 
         /// <summary>Taps a refresh, expects its completed alert and closes it.</summary>
@@ -82,7 +82,7 @@ namespace MELREVIO.Tests
             Refresh(t, "Refresh Today's Route Stops");
             Refresh(t, "Refresh Eligible Stops and Services");
 
-            var store = t.Server.Services.GetRequiredService<CisStore>();
+            var store = t.Store;
             Assert.Equal(store.Crewmembers(11, 0).Select(n => (int)n["CrewMemberPxID"]).OrderBy(i => i), Ids(t, "SELECT CrewMemberPxID FROM Crewmember"));
             Assert.Equal(ServerIds(t, "Employees", "EmployeePxID"), Ids(t, "SELECT EmployeePxID FROM Employee"));
             Assert.Equal(ServerIds(t, "Materials", "CatalogItemID"), Ids(t, "SELECT CatalogItemID FROM Material"));
@@ -126,7 +126,7 @@ namespace MELREVIO.Tests
             t.Tap("Show All Route Stops and Services");
             Assert.Equal("StopServiceListPage", t.PageName);
 
-            var services = t.Server.Services.GetRequiredService<CisStore>().ScheduledServices(11, DateTime.Today);
+            var services = t.Store.ScheduledServices(11, DateTime.Today);
             string screen = Until(t, $"list ({services.Count} rows)");
             Assert.Contains($"list ({services.Count} rows)", screen);
             foreach (var s in services)

@@ -33,9 +33,7 @@ namespace MELREVIO.Tests
         /// <summary>Logged in with crew 11, the Photo page opened from the stop menu of its first stop.</summary>
         static TestPhone OnPhotoPage()
         {
-            var t = new TestPhone(true, "CrewID=11", "EarliestStartTime=00:00");
-            t.LoginAsAdmin();
-            t.Row("| Route |");
+            var t = TestPhone.OnRoute();
             t.Row("Maple Court");
             t.Tap("Photo");
             return t;
@@ -57,7 +55,7 @@ namespace MELREVIO.Tests
             t.Type("editor", "Broken hinge on the north gate");
             Assert.Contains("The photo was uploaded", t.Tap("<F0EE>"));
 
-            var file = t.Server.Services.GetRequiredService<CisStore>().Files.Single();
+            var file = t.Store.Files.Single();
             Assert.Equal(File.ReadAllBytes(photo), file.Content);
             Assert.Equal("Maple Court HOA", (string)file.Fields["Subject"]);
             Assert.Equal("Broken hinge on the north gate", (string)file.Fields["Notes"]);
@@ -70,7 +68,7 @@ namespace MELREVIO.Tests
             using var t = OnPhotoPage();
             using var proxy = new HttpProxy(Origin(t.Api));
             Assert.Contains("Take or select a photo first", t.Tap("<F0EE>"));
-            Assert.Empty(t.Server.Services.GetRequiredService<CisStore>().Files);
+            Assert.Empty(t.Store.Files);
 
             t.Tap("<F030>");
             string photo = Directory.GetFiles(t.DataDir, "*.png").Single();

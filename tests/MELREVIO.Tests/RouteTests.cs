@@ -8,19 +8,10 @@ namespace MELREVIO.Tests
 {
     public class RouteTests
     {
-        /// <summary>Logged in with crew 11 on the Route page, its two scheduled stops fetched.</summary>
-        static TestPhone OnRoute(params string[] settings)
-        {
-            var t = new TestPhone(true, new[] { "CrewID=11", "EarliestStartTime=00:00" }.Concat(settings).ToArray());
-            t.LoginAsAdmin();
-            t.Row("| Route |");
-            return t;
-        }
-
         [Fact]
         public void RouteListsTheCrewsScheduledStopsFromTheServerAndKeepsThemAfterARestart()
         {
-            using var t = OnRoute();
+            using var t = TestPhone.OnRoute();
             Assert.Equal("RouteListPage", t.PageName);
             Assert.Contains("0: 1  Maple Court HOA | Pending", t.Screen);
             Assert.Contains("1: 2  Riverside Office Park | Pending", t.Screen);
@@ -43,7 +34,7 @@ namespace MELREVIO.Tests
         [Fact]
         public void RefreshMergesTheServersStopsWithoutDuplicates()
         {
-            using var t = OnRoute();
+            using var t = TestPhone.OnRoute();
             // A stop already worked on stays as it is; the untouched one is replaced.
             var maple = GlobalRSL.Instance.RouteStopList.Single(s => s.StopNo == 1);
             RouteStopRepository.SetStopStatusAsync(maple.StopID, StopJrStatus.inprocess).Wait();
@@ -61,7 +52,7 @@ namespace MELREVIO.Tests
         [Fact]
         public void AReturnVisitTakesTheNextStopNumberAndServicesOfItsOwn()
         {
-            using var t = OnRoute();
+            using var t = TestPhone.OnRoute();
             t.Row("Maple Court");
             t.Tap("Return Visit");
             Assert.Contains("2: 3  Maple Court HOA | Open", t.Screen);
@@ -85,7 +76,7 @@ namespace MELREVIO.Tests
         [Fact]
         public void RemoveAsksFirstThenTakesTheStopAndItsServicesOff()
         {
-            using var t = OnRoute();
+            using var t = TestPhone.OnRoute();
             t.Row("Riverside");
             Assert.Contains("ALERT Remove: 2  Riverside Office Park", t.Tap("Remove"));
             Assert.Contains("Riverside Office Park", t.Do("alert cancel"));
@@ -102,7 +93,7 @@ namespace MELREVIO.Tests
         [Fact]
         public void SkipGivesTheStopASkippedJobReportWhetherOrNotTimeEntryMadeOneFirst()
         {
-            using var t = OnRoute();
+            using var t = TestPhone.OnRoute();
             t.Row("Maple Court");
             t.Tap("Skip");
             Assert.Contains("0: 1  Maple Court HOA | Skipped", t.Screen);

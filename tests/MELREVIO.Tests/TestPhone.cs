@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using MELREVIO.Host;
 using MELREVIO.Models;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -121,6 +122,18 @@ namespace MELREVIO.Tests
 
         /// <summary>The app's database in the phone's data folder.</summary>
         public SQLite.SQLiteConnection Db() => new SQLite.SQLiteConnection(Path.Combine(DataDir, "MELREVIO.db3"));
+
+        /// <summary>What the server stand-in holds, posts included.</summary>
+        public CisStub.CisStore Store => Server.Services.GetRequiredService<CisStub.CisStore>();
+
+        /// <summary>Logged in as admin with crew 11 on the Route page, its scheduled stops fetched.</summary>
+        public static TestPhone OnRoute(params string[] settings)
+        {
+            var t = new TestPhone(true, new[] { "CrewID=11", "EarliestStartTime=00:00" }.Concat(settings).ToArray());
+            t.LoginAsAdmin();
+            t.Row("| Route |");
+            return t;
+        }
 
         /// <summary>Logs in with the admin PIN, which has every right.</summary>
         public void LoginAsAdmin()
