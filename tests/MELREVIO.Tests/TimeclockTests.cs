@@ -233,6 +233,15 @@ namespace MELREVIO.Tests
             Assert.Equal((new TimeSpan(8, 0, 0), new TimeSpan(10, 45, 0)), (slip.ClockIn, slip.ClockOut));
             var px = db.Table<JrPx>().Single(p => p.PxID == slip.CrewmemberPxID && p.StopServiceID == slip.StopServiceID);
             Assert.Equal((2, 45), (px.Hours, px.Minutes));
+
+            // A clock-out earlier than the clock-in is on the next day.
+            t.Row("Alan Brooks");
+            t.Type("time ", "22:30");
+            t.Do("type " + t.Phone.Screen().Last(l => l.Contains("time ")).Trim().Split(' ')[0] + " 01:15");
+            t.Do("back");
+            Assert.Contains("10:30 PM  -  1:15 AM | 2 Hrs. 45 Min.", t.Screen);
+            px = db.Table<JrPx>().Single(p => p.PxID == slip.CrewmemberPxID && p.StopServiceID == slip.StopServiceID);
+            Assert.Equal((2, 45), (px.Hours, px.Minutes));
         }
 
         [Fact]

@@ -147,12 +147,11 @@ namespace MELREVIO.Models
                 if (ClockOut != TimeSpan.Zero)
                 {
                     // When ClockOut is earlier than ClockIn the shift is taken to cross midnight.
-                    // Example: in 22:00, out 02:00 gives 24 - 22 + 2 = 4. This branch ignores
-                    // minutes.
+                    // Example: in 22:30, out 01:15 gives 01:15 + 24:00 - 22:30 = 2:45, so 2.
                     if (ClockOut >= ClockIn)
                         hour = (ClockOut - ClockIn).Hours;
                     else
-                        hour = 24 - ClockIn.Hours + ClockOut.Hours;
+                        hour = (ClockOut + TimeSpan.FromDays(1) - ClockIn).Hours;
                 }
 
                 return hour;
@@ -171,12 +170,11 @@ namespace MELREVIO.Models
         {
             get
             {
-                // The subtraction is not wrapped at midnight the way Hours is. For in 22:30 and
-                // out 01:15 the difference is -21:15, so this returns -15 while Hours returns 3.
+                // Wrapped at midnight the way Hours is: in 22:30 and out 01:15 gives 45.
                 if (ClockOut == TimeSpan.Zero)
                     return 0;
                 else
-                    return (ClockOut - ClockIn).Minutes;
+                    return (ClockOut + TimeSpan.FromDays(ClockOut < ClockIn ? 1 : 0) - ClockIn).Minutes;
             }
         }
 
@@ -190,12 +188,11 @@ namespace MELREVIO.Models
             get
             {
                 // Decimal hours example: 08:00 to 11:15 gives 3.25. The value is rounded to 4
-                // places. A shift past midnight gives a negative result here, because only Hours
-                // wraps.
+                // places. A shift past midnight wraps as Hours does: 22:30 to 01:15 gives 2.75.
                 if (ClockOut == TimeSpan.Zero)
                     return 0.0;
                 else
-                    return Math.Round((ClockOut - ClockIn).TotalHours, 4);
+                    return Math.Round((ClockOut + TimeSpan.FromDays(ClockOut < ClockIn ? 1 : 0) - ClockIn).TotalHours, 4);
             }
         }
 
