@@ -49,7 +49,7 @@ namespace MELREVIO.Tests
         [Fact]
         public void BeforeTheEarliestStartTimeOnlyTheCrewPageOpens()
         {
-            using var t = new TestPhone(false, "PIN=4321", "EarliestStartTime=1.00:00:00");
+            using var t = new TestPhone(false, "PIN=4321", "EarliestStartTime=23:59:59.9999999");
             t.Type("entry", "4321");
             t.Tap("Continue");
             t.Row("| Route |");
