@@ -40,7 +40,7 @@ namespace CisStub
             api.MapGet("CIS_Stops/CrewAssigned/{crewid:int}", (int crewid) => Json(store.ScheduledServices(crewid, DateTime.Today)));
             api.MapGet("CIS_Stops/ServiceMaterial/{svcVisitID:int}", (int svcVisitID) => Json(store.ServiceMaterial("SvcVisitID", svcVisitID)));
             api.MapGet("CIS_Stops/ServiceMaterial/Budget/{budgetID:int}", (int budgetID) => Json(store.ServiceMaterial("BudgetID", budgetID)));
-            api.MapGet("CIS_Stops/ServiceEquipment/{woID:int}", (int woID) => Json(store.ServiceEquipment("WoID", woID)));
+            api.MapGet("CIS_Stops/ServiceEquipment/{svcVisitID:int}", (int svcVisitID) => Json(store.ServiceEquipment("SvcVisitID", svcVisitID)));
             api.MapGet("CIS_Stops/ServiceEquipment/Budget/{budgetID:int}", (int budgetID) => Json(store.ServiceEquipment("BudgetID", budgetID)));
 
             api.MapPost("CIS_Jr", async (HttpRequest request) =>
@@ -303,7 +303,7 @@ namespace CisStub
         }
 
         /// <summary>
-        /// Equipment lines of every service whose idField (WoID or BudgetID) is id. A line with a
+        /// Equipment lines of every service whose idField (SvcVisitID or BudgetID) is id. A line with a
         /// CeID is described from the crew's equipment; a line with CeID 0 names a cost code only.
         /// </summary>
         public JsonArray ServiceEquipment(string idField, int id)

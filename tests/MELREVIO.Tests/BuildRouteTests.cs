@@ -80,8 +80,9 @@ namespace MELREVIO.Tests
             {
                 Assert.Single(db.Table<RouteStop>().Where(s => s.ContractID == 2001).ToList());
                 Assert.Equal(new[] { "Edging", "Mowing" }, Tasks(db, 2001));
-                // Equipment tracking on: the work order's equipment for each service; material off.
-                Assert.Equal(new[] { 8001, 8002 }, db.Table<JrCe>().Where(x => x.CeID == 302).ToList()
+                // Equipment tracking on: each service's own visit equipment (Edging has none);
+                // material off.
+                Assert.Equal(new[] { 8001 }, db.Table<JrCe>().Where(x => x.CeID == 302).ToList()
                     .Select(x => x.BudgetID).OrderBy(x => x).ToArray());
                 Assert.Empty(db.Table<JrIx>().ToList());
             }

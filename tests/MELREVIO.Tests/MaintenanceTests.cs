@@ -50,7 +50,10 @@ namespace MELREVIO.Tests
         static void Refresh(TestPhone t, string button)
         {
             t.Tap(button);
-            Assert.Contains("ALERT " + button + ": Completed", Until(t, "ALERT"));
+            string screen = Until(t, "ALERT");
+            Assert.Contains("ALERT " + button + ": Completed", screen);
+            // The page stays busy until the refresh has ended.
+            Assert.EndsWith("(disabled)", screen.Split('\n').First(l => l.Contains("[") && l.Contains(button)));
             t.Do("alert cancel");
         }
 
@@ -98,6 +101,10 @@ namespace MELREVIO.Tests
             using var t = OpenMaintenance(true, "CrewID=13");
             using (var db = t.Db())
                 db.Execute("INSERT INTO Material (CatalogItemID, ItemDescription) VALUES (999, 'Old stock')");
+            Refresh(t, "Refresh Crew Eligible Materials");
+            Assert.Equal(new[] { 999 }, Ids(t, "SELECT CatalogItemID FROM Material"));
+            // So does a null answer.
+            t.Answers["CIS_Materials/CrewEligible/13"] = "null";
             Refresh(t, "Refresh Crew Eligible Materials");
             Assert.Equal(new[] { 999 }, Ids(t, "SELECT CatalogItemID FROM Material"));
 

@@ -14,7 +14,7 @@ namespace MELREVIO.Tests
     /// The Material and Equipment pages of a job report and their pickers, reached from the Time
     /// Entry of crew 11's Riverside Office Park stop: services Mulch beds (budget 8003: Mulch,
     /// Trailer) and Fertilize turf (budget 8004: Fertilizer, Truck). The crew's own equipment is
-    /// the Truck and the Mower; the Trailer and the Aerator are only eligible.
+    /// the Truck and the Mower; the Trailer and the Aerator (crew 12's) are only eligible.
     /// </summary>
     public class MaterialEquipmentTests
     {
@@ -241,6 +241,14 @@ namespace MELREVIO.Tests
             t.Do("back");
             t.Tap("[Equipment]");
             Assert.Contains("GET CIS_Crewmembers/Equipment/11 failed: 404", t.Tap("Add"));
+
+            // A refresh that fails keeps the stored equipment.
+            t.Do("alert cancel");
+            InsertLocal(t, new Equipment { CeID = 399, CrewID = 11, ItemDescription = "Old chipper" });
+            Assert.Contains("failed: 404", t.Tap("Refresh"));
+            using var db = t.Db();
+            Assert.Equal(new[] { 399 }, db.Table<Equipment>().Select(e => e.CeID).ToArray());
         }
+
     }
 }

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using MELREVIO.Host;
 using MELREVIO.Models;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -26,13 +27,16 @@ namespace MELREVIO.Tests
         public WebApplication Server { get; private set; }
         public string Api { get; private set; }
 
+        /// <summary>API routes the server answers with the given body instead, such as "null".</summary>
+        public Dictionary<string, string> Answers { get; } = new Dictionary<string, string>();
+
         public TestPhone(bool withServer, params string[] settings)
         {
             DataDir = Path.Combine(Path.GetTempPath(), "melrevio-tests", Guid.NewGuid().ToString("N"));
             int port = FreePort();
             Api = $"http://127.0.0.1:{port}/api/";
             if (withServer)
-                Server = StartServer(port);
+                Server = StartServer(port, Answers);
             NewProcess();
             Phone = Phone.Start(DataDir, new[] { "API=" + Api }.Concat(settings).ToArray());
             // A wider quiet window than the default, so a busy test machine does not take a pause
@@ -65,9 +69,17 @@ namespace MELREVIO.Tests
             return port;
         }
 
-        public static WebApplication StartServer(int port)
+        public static WebApplication StartServer(int port, Dictionary<string, string> answers = null)
         {
             var app = CisStub.CisServer.Build(new[] { "--urls", $"http://127.0.0.1:{port}" });
+            if (answers != null)
+                app.Use(async (context, next) =>
+                {
+                    if (answers.TryGetValue(context.Request.Path.Value.Replace("/api/", ""), out var body))
+                        await context.Response.WriteAsync(body);
+                    else
+                        await next();
+                });
             app.StartAsync().GetAwaiter().GetResult();
             return app;
         }

@@ -144,7 +144,7 @@ namespace Cyrotor.Controls
             };
             _slCompletionBtns.Children.Add(_okButton);
             _slCompletionBtns.Children.Add(_cancelButton);
-            // Stays hidden until a CompletionCommand is assigned through the CLR setter below.
+            // Stays hidden until a CompletionCommand is assigned, in code or by a binding.
             _slCompletionBtns.IsVisible = false;
 
             // Hidden until IsRevealed becomes true; OnPropertyChanged keeps IsVisible in step with
@@ -276,9 +276,16 @@ namespace Cyrotor.Controls
             set
             {
                 SetValue(CompletionCommandProperty, value);
-                // A binding sets the value through SetValue and skips this setter, so the buttons
-                // appear only when the command is assigned in code. Setting null later does not
-                // hide them again.
+            }
+        }
+
+        protected override void OnPropertyChanged(string propertyName = null)
+        {
+            base.OnPropertyChanged(propertyName);
+            // A command set in code or by a binding shows the buttons. Setting null later does
+            // not hide them again.
+            if (propertyName == CompletionCommandProperty.PropertyName)
+            {
                 if ((CompletionCommand != null) && (_slCompletionBtns != null))
                 {
                     _slCompletionBtns.IsVisible = true;
@@ -286,12 +293,7 @@ namespace Cyrotor.Controls
                     _okButton.IsVisible = true;
                 }
             }
-        }
-
-        protected override void OnPropertyChanged(string propertyName = null)
-        {
-            base.OnPropertyChanged(propertyName);
-            if (propertyName == IsRevealedProperty.PropertyName)
+            else if (propertyName == IsRevealedProperty.PropertyName)
             {
                 // Because IsRevealed is TwoWay, closing through OK or Cancel also writes false
                 // back to the bound source.
@@ -450,8 +452,8 @@ namespace Cyrotor.Controls
                             FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Entry)),
                         };
 
-                        if ((column.Type == GridEntryColumnType.IntegerEdit) ||
-                            (column.Type == GridEntryColumnType.DecimalEdit))
+                        if ((column.Type.HasFlag(GridEntryColumnType.IntegerEdit)) ||
+                            (column.Type.HasFlag(GridEntryColumnType.DecimalEdit)))
                         {
                             cellContent.Keyboard = Keyboard.Numeric;
                             cellContent.Behaviors.Add(new NumericValidationBehavior());

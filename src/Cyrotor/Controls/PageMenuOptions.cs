@@ -164,6 +164,12 @@ namespace Cyrotor.Controls
 				}
 			}
 			else if (propertyName == ItemsSourceProperty.PropertyName) {
+				// The previous source's buttons go first, so a new source is not shown twice.
+				foreach (var oldButton in optionsBtnList) {
+					oldButton.Clicked -= OptionBtn_Clicked;
+					Children.Remove(oldButton);
+				}
+				optionsBtnList.Clear();
 				// ItemsSource must be non-null and hold only CommandableListItem objects, or this
 				// loop throws. New buttons stay hidden until ShowOptions.
 				foreach (CommandableListItem item in ItemsSource)

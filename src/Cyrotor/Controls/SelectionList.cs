@@ -122,6 +122,9 @@ namespace Cyrotor.Controls
 			{
 				foreach (var item in args.NewItems)
 					ItemsList.Add(item as ISelectableListItem);
+				// With search text the shown list is filtered again, so it keeps only matches.
+				if (!String.IsNullOrEmpty (SearchText))
+					FilterItemsList();
 			}
 
 			if (args.OldItems != null) 

@@ -26,9 +26,18 @@ namespace Cyrotor.Services
       IGeolocator geoLocator = CrossGeolocator.Current;
       try
       {
-        // Waits at most 10 seconds for the first fix before falling into the catch.
+        // Waits at most 10 seconds for the first fix; a missed fix is logged and listening still
+        // starts below.
         TimeSpan maxTime = new TimeSpan(0, 0, 0, 10);
-        CurrentPosition = await geoLocator.GetPositionAsync(maxTime);
+        try
+        {
+          CurrentPosition = await geoLocator.GetPositionAsync(maxTime);
+        }
+        catch (Exception ex)
+        {
+          MostRecentError = "Geolocation GetPositionAsync in GeoLocationServicesInit " + ex.Message;
+          Logger.LogError(MostRecentError);
+        }
         if (CurrentPosition != null)
         {
           MostRecentPositionText = string.Format("{0} Lat: {1} Long: {2}",
@@ -123,8 +132,8 @@ namespace Cyrotor.Services
       double theta = lon1 - lon2;
       double dist = Math.Sin(Deg2Rad(lat1)) * Math.Sin(Deg2Rad(lat2)) + Math.Cos(Deg2Rad(lat1)) * Math.Cos(Deg2Rad(lat2)) * Math.Cos(Deg2Rad(theta));
       // Rounding can push the cosine a little above 1 for points that are the same or very close,
-      // and Acos of that gives NaN.
-      dist = Math.Acos(dist);
+      // so it is held at 1, where Acos gives 0 rather than NaN.
+      dist = Math.Acos(Math.Min(dist, 1.0));
       dist = Rad2Deg(dist);
       dist = dist * 60 * 1.1515; //  ( * .8684 for nmiles)
       if (unit == 'K')

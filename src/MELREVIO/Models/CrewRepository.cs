@@ -64,8 +64,8 @@ namespace MELREVIO.Models {
         public static async Task<List<Crew>> RefreshCrewListAsync() {
             Logger.LogInfo("Performing RetrieveCrewListAsync()");
             var crewList = await CrewAPI.RetrieveCrewListAsync();
-            // Only a list of two or more crews replaces the cache; one or zero crews fall back to
-            // the cached list. A null response would throw here.
+            // Only a list of two or more crews replaces the cache; one or zero crews, or no
+            // response, fall back to the cached list.
             if (crewList.Count > 1) {
                 Logger.LogInfo("Performing ResetCrewListAsync()");
                 await ResetCrewListAsync(crewList);
@@ -323,8 +323,8 @@ namespace MELREVIO.Models {
 
         public static async Task<List<Crewmember>> RetrieveCrewmembersAsync(int crewid) {
             var json = await RestService.GetREST($"CIS_Crewmembers/{crewid}", "");
-            var listCreewmembers = new List<Crewmember>();
-            // A null response gives an empty list rather than null.
+            List<Crewmember> listCreewmembers = null;
+            // A null response gives null, so the callers keep the crew they have.
             if (json != null) {
                 listCreewmembers = JsonConvert.DeserializeObject<List<Crewmember>>(json);
             }
@@ -361,8 +361,11 @@ namespace MELREVIO.Models {
 
         public static async Task<List<Crew>> RetrieveCrewListAsync() {
             var json = await RestService.GetREST("CIS_Sys/Crew/0", "");
-            // The response is not checked for null before deserializing.
-            var listCrews = JsonConvert.DeserializeObject<List<Crew>>(json);
+            // A null response gives an empty list.
+            var listCrews = new List<Crew>();
+            if (json != null) {
+                listCrews = JsonConvert.DeserializeObject<List<Crew>>(json) ?? listCrews;
+            }
             return listCrews;
         }
     }

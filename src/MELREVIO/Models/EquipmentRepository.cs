@@ -21,13 +21,13 @@ namespace MELREVIO.Models {
         }
 
         /// <summary>
-        /// Deletes the cache before both server calls, so a failed call leaves the table empty.
+        /// Deletes the cache after both server calls, so a failed call leaves the table as it was.
         /// </summary>
         public static async Task<List<Equipment>> RefreshCrewEquipmentAsync(int crewID) {
             Logger.LogInfo("Performing RefreshCrewEquipmentAsync()");
-            await EquipmentDB.DeleteAllCrewEquipmentAsync();
             var assignedEquipment = await EquipmentAPI.RetreiveCrewAssignedEquipmentAsync(crewID);
             var fullEquipment = await EquipmentAPI.RetreiveCrewEligibleEquipmentAsync(crewID);
+            await EquipmentDB.DeleteAllCrewEquipmentAsync();
             // Merges eligible items into the assigned list, skipping CeIDs already present.
             // Example: assigned 1, 2 and eligible 2, 3 give 1, 2, 3.
             foreach(var equip in fullEquipment) {

@@ -109,10 +109,11 @@ namespace MELREVIO.Models
             {
             get
                     {
-                    // Going through a TimeSpan turns the fraction back into whole minutes, so 2.25
-                    // hours shows as 2 hrs. 15 mins.
-                    TimeSpan hoursWorked = TimeSpan.FromHours(HoursWorked);
-                    _workTimeText = String.Format("{0} hrs. {1} mins.", hoursWorked.Hours, hoursWorked.Minutes);
+                    // Going through a TimeSpan of the nearest whole minute turns the fraction back
+                    // into minutes, so 2.25 hours shows as 2 hrs. 15 mins. and 0.3333 as 20 mins.;
+                    // a day or more stays in the hours.
+                    TimeSpan hoursWorked = TimeSpan.FromMinutes(Math.Round(HoursWorked * 60));
+                    _workTimeText = String.Format("{0} hrs. {1} mins.", (int)hoursWorked.TotalHours, hoursWorked.Minutes);
                     return _workTimeText;
                     }
 

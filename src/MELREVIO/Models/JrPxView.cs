@@ -64,10 +64,11 @@ namespace MELREVIO.Models
         {
         get
                 {
-                int hours = (int)HoursWorked;
-                // The fraction is truncated, not rounded. For example, 1.75 shows as 45 minutes,
-                // but a value just below 2.0 shows 59.
-                int minutes = (int)((HoursWorked - hours) * 60);
+                // Rounded to the nearest whole minute. For example, 1.75 shows as 45 minutes and
+                // 1.7 as 42.
+                int minutes = (int)Math.Round(HoursWorked * 60);
+                int hours = minutes / 60;
+                minutes = minutes % 60;
 
                 return String.Format( "{0} hrs. {1} mins.", hours, minutes);
                 }

@@ -131,13 +131,13 @@ namespace MELREVIO.Models
         public static async Task<List<Material>> RetrieveEligibleMaterialsAsync()
         {
             // Uses the crew ID from the app state. A failed response throws with the service's
-            // message, and a successful but empty body gives an empty list.
+            // message, and a successful but empty or null body gives an empty list.
             RestResponse restResp = await RestService.GetJsonREST(string.Format("CIS_Materials/CrewEligible/{0}", App.AS.CrewID));
 
             List<Material> materialList = new List<Material>();
             if (restResp._result)
             {             
-                materialList = JsonConvert.DeserializeObject<List<Material>>(restResp._jsonText);
+                materialList = JsonConvert.DeserializeObject<List<Material>>(restResp._jsonText) ?? materialList;
             }
             else
                 throw new Exception("Retrieve Crew Eligible Material  - " + restResp._resultMessage);

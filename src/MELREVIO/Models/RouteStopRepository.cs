@@ -163,10 +163,10 @@ namespace MELREVIO.Models
 
             //  Cleanup routine will refresh the route list using an async call. ensure that work is completed before using rsl list.
             //	latest code resturns the ready list to the work process.
-            if (GlobalRSL.Instance.RouteStopList.Count == 0)
+            if (GlobalRSL.Instance.RouteStopList.Count == 0 && DateTimeUtils.DateFromDateTime(workDate) == DateTimeUtils.DateFromDateTime(DateTime.Now))
             {
-                // An empty day triggers a server fetch; the fetch merges into the same global list
-                // read below.
+                // An empty today triggers a server fetch of today's stops; the fetch merges into
+                // the same global list read below. Another day is read from storage only.
                 await RefreshScheduledStopsAsync(App.AS.CrewID);
             }
 
@@ -303,8 +303,8 @@ namespace MELREVIO.Models
             foreach (ScheduledService ss in listScheduledService)
             {
 
-                // Counts every service that was attached or produced a new stop; failures are not
-                // counted.
+                // Counts every service that was attached or produced a new stop; failed and denied
+                // services are not counted.
                 if (await RouteStopRepository.AddEligibleServiceToStopAsync(new EligibleService()
                 {
                     WoID = ss.WoID,
@@ -331,7 +331,7 @@ namespace MELREVIO.Models
                     BudgetHrs = ss.BudgetHrs,
                     ServiceInstructions = ss.ServiceInstructions,
                     ServiceDescription = ss.ServiceDescription
-                }) != AddServiceResult.ServiceNotAdded) insertedServiceCount++;
+                }) is AddServiceResult.NewStop or AddServiceResult.AddServicetoExisting or AddServiceResult.AddStopForRevisit) insertedServiceCount++;
             }
 
 
@@ -518,8 +518,7 @@ namespace MELREVIO.Models
 
         public static async Task<AddServiceResult> AttachServiceToStopAsync(RouteStop stop, EligibleService service)
         {
-            // A false return maps to AddServiceOpDenied, which callers count as added since it is
-            // not ServiceNotAdded.
+            // A false return maps to AddServiceOpDenied, which callers do not count as added.
             if (await StopServiceRepository.AttachEligibleServiceToStopAsync(stop, service))
             {
                 return AddServiceResult.AddServicetoExisting;

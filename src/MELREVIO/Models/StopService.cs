@@ -270,8 +270,8 @@ namespace MELREVIO.Models
         {
             get
             {
-                // Reference must not be null here, because Trim is called on it before any check.
-                string _ref = Reference.Trim();
+                // A null Reference counts as blank.
+                string _ref = (Reference ?? "").Trim();
                 if (string.IsNullOrEmpty(_ref))
                 {
                     // A blank reference falls back to the contract, for example "Contract #1234".

@@ -53,19 +53,19 @@ namespace MELREVIO.Models
              }
         }
         /// <summary>
-        /// Equipment for a service, by the stop's work order or else by the service's budget line
+        /// Equipment for a service, by its visit or else by its budget line
         /// </summary>
         /// <param name="stop"></param>
         /// <param name="service"></param>
         /// <returns></returns>
         static public async Task<List<ServiceEquipment>> RetrieveServiceEquipmentAsync(RouteStop stop, StopService service)
         {
-            // This branch follows the stop's WoID while the material lookup follows SvcVisitID, so
-            // the two can take different routes for the same service.
-            if (stop.WoID > 0)
+            // Looked up the way material is, by SvcVisitID, which matches how the repository removes
+            // old lines.
+            if (service.SvcVisitID > 0)
             {
-                // Work order equipment
-                string result = await RestService.GetREST(string.Format("CIS_Stops/ServiceEquipment/{0}", stop.WoID));
+                // Visit equipment
+                string result = await RestService.GetREST(string.Format("CIS_Stops/ServiceEquipment/{0}", service.SvcVisitID));
                 return JsonConvert.DeserializeObject<List<ServiceEquipment>>(result);
             }
             else

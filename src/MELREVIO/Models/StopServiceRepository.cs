@@ -81,8 +81,7 @@ namespace MELREVIO.Models
             else
                 await JrRepository.RemoveJrCeForBudgetAsync(service.StopServiceID, service.BudgetID);
 
-            // The lookup goes by the stop's work order, so every service on a work order stop gets
-            // the same equipment list.
+            // The lookup goes by the service's visit, or else its budget line, as the removal does.
             List<ServiceEquipment> jrEquipment = await StopServiceAPI.RetrieveServiceEquipmentAsync(stop, service);
 
             // Match equipment given only by cost code to a piece of the crew's equipment not yet used,

@@ -173,6 +173,7 @@ namespace MELREVIO.ViewModels
             // unless the user confirms.
             await RefreshActiveCrew();
 
+            Logger.BeginContext(str.CrewmembersPage);
             try
             {
                 await CrewRepository.RefreshEligibleEmployeesAsync(App.AS.CrewID);
@@ -181,6 +182,7 @@ namespace MELREVIO.ViewModels
                 Logger.LogError(ex);
                 await _pageDialogService.DisplayAlertAsync(str.Probems_were_encountered, Logger.FormatContextMessages(str.CrewmembersPage), str.Close);
             }
+            Logger.EndContext(str.CrewmembersPage);
         }
 
         private async Task RefreshActiveCrew()
@@ -200,6 +202,7 @@ namespace MELREVIO.ViewModels
                 Logger.LogError(ex);
                 await _pageDialogService.DisplayAlertAsync(str.Probems_were_encountered, Logger.FormatContextMessages(str.CrewmembersPage), str.Close);
             }
+            Logger.EndContext(str.CrewmembersPage);
             this.IsBusy = false;
         }
 
@@ -375,6 +378,8 @@ namespace MELREVIO.ViewModels
         {
             // Only absent and standard swap with each other. Any other status, such as addition,
             // is left unchanged, and CanSetCrewmemberStatus keeps additions from reaching here.
+            // A failed update puts the status back.
+            var status = SelectedCrewmember.Status;
             if (SelectedCrewmember.Status == CmStatus.absent)
             {
                 SelectedCrewmember.Status = CmStatus.standard;
@@ -395,9 +400,11 @@ namespace MELREVIO.ViewModels
                 SetCrewmembers(true);
             } catch(System.Exception ex)
             {
+                SelectedCrewmember.Status = status;
                 Logger.LogError(ex);
                 await _pageDialogService.DisplayAlertAsync(str.Probems_were_encountered, Logger.FormatContextMessages(str.CrewmembersPage), str.Close);
             }
+            Logger.EndContext(str.CrewmembersPage);
             this.IsBusy = false;
         }
 
@@ -430,6 +437,7 @@ namespace MELREVIO.ViewModels
                 Logger.LogError(ex);
                 await _pageDialogService.DisplayAlertAsync(str.Probems_were_encountered, Logger.FormatContextMessages(str.CrewmembersPage), str.Close);
             }
+            Logger.EndContext(str.CrewmembersPage);
             this.IsBusy = false;
         }
 

@@ -231,8 +231,7 @@ namespace MELREVIO.ViewModels
 			//the stop object
 			try
 			{
-				// Any failure here, in loading the stop or in navigating, is caught and ignored
-				// with no message.
+				// Any failure here, in loading the stop or in navigating, is caught and shown.
 				var stop = await RouteStopRepository.GetRouteStopForJobReport(SelectedJr);
 				parameters.Add(str.Stop, stop); 
 				//add the job report
@@ -240,8 +239,10 @@ namespace MELREVIO.ViewModels
 				//display the stop timeclock view page
 				await _navigationService.NavigateAsync(str.TimeclockPage, parameters);
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				Logger.LogError(ex);
+				await _pageDialogService.DisplayAlertAsync(str.Probems_were_encountered, ex.Message, str.Close);
 			}
 		}
 

@@ -21,7 +21,7 @@ namespace MELREVIO.ViewModels
         private JrView _jr;
 
         [SuppressMessage("Microsoft.CodeAnalysis", "RECS0122:Initializing field with default value is redundant", Justification = "Can't live without this!")]
-        private List<JrPxView> _allTimesheets = null;
+        private List<JrPxView> _allTimesheets = new List<JrPxView>();
         private ObservableCollection<Grouping<TimesheetsForStop, JrPxView>> _timesheetsGrouped;
 
         public ObservableCollection<Grouping<TimesheetsForStop, JrPxView>> TimesheetsGrouped

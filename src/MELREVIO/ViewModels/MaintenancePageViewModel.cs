@@ -76,15 +76,16 @@ namespace MELREVIO.ViewModels
         /// </summary>
         private async Task<bool> VerifyConnectivity(bool msgOnFailOnly = true)
         {
-            // Sets IsBusy itself, so callers that set IsBusy first see it cleared here before
-            // their own work finishes.
+            // Sets IsBusy itself and puts back what it found, so callers that set IsBusy first
+            // stay busy until their own work finishes.
+            bool wasBusy = IsBusy;
             IsBusy = true;
 
             var info = new ConCheck();
             // The instance created on the line above is replaced by the awaited result.
             info = await ConCheck.DoFullConnectivityCheckAsync(App.AS.CrewID,"");
 
-            IsBusy = false;
+            IsBusy = wasBusy;
 
             // With msgOnFailOnly true only failures are shown; false shows the result either way,
             // as the manual check does.
@@ -124,8 +125,8 @@ namespace MELREVIO.ViewModels
 
             Logger.BeginContext(str.MaintenancePage);
 
-            // VerifyConnectivity clears IsBusy when it returns, so commands are re-enabled during
-            // the refresh below.
+            // VerifyConnectivity leaves IsBusy set, so commands stay disabled during the refresh
+            // below.
             if (await VerifyConnectivity())
             {
                 try
@@ -147,7 +148,6 @@ namespace MELREVIO.ViewModels
             // connectivity check.
             Logger.EndContext(str.MaintenancePage);
 
-            // Set again here because VerifyConnectivity already reset it partway through.
             IsBusy = false;
         }
 
@@ -304,15 +304,15 @@ namespace MELREVIO.ViewModels
 
 
         /// <summary>
-        /// The navigation task is not awaited, so IsBusy is cleared right away and the command can
-        /// fire again while navigation is still running.
+        /// The navigation task is awaited, so the command cannot fire again while navigation is
+        /// still running.
         /// </summary>
-        private void DoShowAllJobReports()
+        private async void DoShowAllJobReports()
         {
             IsBusy = true;
 
             var navParams = new NavigationParameters();
-            _navigationService.NavigateAsync(str.JrPxListPage, navParams, false, true);
+            await _navigationService.NavigateAsync(str.JrPxListPage, navParams, false, true);
 
             IsBusy = false;
         }

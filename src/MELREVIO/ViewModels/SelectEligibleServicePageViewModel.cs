@@ -47,10 +47,10 @@ namespace MELREVIO.ViewModels
             ServiceStopSelectedCommand = new DelegateCommand<EligibleService>(
                 this.ExecuteServiceStopSelected, this.CanDoServiceStopSelected).ObservesProperty(() => IsBusy);
             // Add is enabled only when a stop is selected and nothing is busy; observing
-            // SelectedServiceStop refreshes that state when the selection changes.
+            // SelectedServiceStop and IsBusy refreshes that state when either changes.
             AddServicesCommand = new DelegateCommand(
                 this.ExecuteAddServices, this.CanAddServices).ObservesProperty(
-                () => SelectedServiceStop);
+                () => SelectedServiceStop).ObservesProperty(() => IsBusy);
             CommandItemList = new List<CommandableListItem>();
             CommandableListItem clI;
             clI = new CommandableListItem()
@@ -375,6 +375,7 @@ namespace MELREVIO.ViewModels
                     Logger.FormatContextMessages(str.SelectEligibleServicePage),
                     str.Close);
             }
+            Logger.EndContext(str.SelectEligibleServicePage);
             // Not in a finally block; anything escaping the catch, such as a failing alert, would
             // leave IsBusy true and keep the busy-gated commands disabled.
             IsBusy = false;
@@ -414,6 +415,7 @@ namespace MELREVIO.ViewModels
                         Logger.FormatContextMessages(str.SelectEligibleServicePage),
                         str.Close);
                 }
+                Logger.EndContext(str.SelectEligibleServicePage);
             }
             else
             {
@@ -457,6 +459,7 @@ namespace MELREVIO.ViewModels
                         Logger.FormatContextMessages(str.SelectEligibleServicePage),
                         str.Close);
                 }
+                Logger.EndContext(str.SelectEligibleServicePage);
             }
             else
             {

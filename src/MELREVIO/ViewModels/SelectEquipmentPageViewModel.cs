@@ -175,6 +175,7 @@ namespace MELREVIO.ViewModels
                     Logger.LogError(ex);
                     await _pageDialogService.DisplayAlertAsync(str.Probems_were_encountered, Logger.FormatContextMessages(str.SelectEligibleServicePage), str.Close);
                 }
+                Logger.EndContext(str.SelectEligibleServicePage);
             }
             else
             {
@@ -236,9 +237,8 @@ namespace MELREVIO.ViewModels
             IsBusy = true;
             Logger.BeginContext(str.SelectEquipmentPage);
             int crewId = App.AS.CrewID;
-            // With crewId 0 the CrewID >= crewId test passes for every non-negative CrewID,
-            // showing all eligible equipment; otherwise only items whose CrewID is at least the
-            // crew's own pass, e.g. crew 12 keeps items with 12 or higher.
+            // With crewId 0 every item passes, showing all eligible equipment; otherwise only the
+            // crew's own items pass, e.g. crew 12 keeps items with CrewID 12.
             if (IncludeAllEligibleEquipment) crewId = 0;
             try
             {
@@ -250,7 +250,7 @@ namespace MELREVIO.ViewModels
                 {
                     foreach (var item in _allEligibleEquipment)
                     {
-                        if (item.CrewID >= crewId)
+                        if (crewId == 0 || item.CrewID == crewId)
                         {
                             EquipmentItems.Add(item);
                         }
@@ -265,7 +265,7 @@ namespace MELREVIO.ViewModels
                     foreach (var item in _allEligibleEquipment.Where(item =>
                               item.EquipmentItemSearchTag.ToLower().Contains(filter)))
                     {
-                        if (item.CrewID >= crewId)
+                        if (crewId == 0 || item.CrewID == crewId)
                         {
                             EquipmentItems.Add(item);
                         }

@@ -171,6 +171,7 @@ namespace MELREVIO.ViewModels
                     Logger.LogError(ex);
                     await _pageDialogService.DisplayAlertAsync(str.Probems_were_encountered, Logger.FormatContextMessages(str.SelectEligibleServicePage), str.Close);
                 }
+                Logger.EndContext(str.SelectEligibleServicePage);
             }
             else
             {

@@ -114,7 +114,7 @@ namespace MELREVIO.ViewModels
             set { SetProperty(ref _CurrentServiceStatusColor, value); }
         }
         /// THE service under focus
-        private JrResources _activeJrServiceResources = new JrResources();
+        private JrResources _activeJrServiceResources;
         public JrResources ActivceJrServiceResources
         {
             get
@@ -621,19 +621,19 @@ namespace MELREVIO.ViewModels
                 JrResourcesList.Add(jrsr);
 
                 _serviceCount++;
-                // The count limit applies only to services that are displayed. Subsidiary tasks
-                // never count toward it.
-                if (_serviceCount == _maxSvcCount)
-                {
-                    break;
-                }
-
                 // The mobilization service is recognised only when mobilization is enabled in
                 // settings and the job is not overhead. Otherwise it is treated like any other
                 // service.
                 if (IsOverheadJob == false && App.AS.UsingMobilization && jrsr.IsMobilization)
                 { 
                     MobilizationJrResources = jrsr;
+                }
+
+                // The count limit applies only to services that are displayed. Subsidiary tasks
+                // never count toward it.
+                if (_serviceCount == _maxSvcCount)
+                {
+                    break;
                 }
             }
             SubsidiaryTaskDescription = subsidiaryTask;
@@ -1716,19 +1716,19 @@ namespace MELREVIO.ViewModels
                 if (propertyName == "MobilizeTime")
                 {
                     userMsg = "Updating Job Report Mobilize Time failed ";
-                    MobilizeTimeUpdated();
+                    await MobilizeTimeUpdated();
                     EvaluateCanEditMobilizeTime();
                 }
                 if (propertyName == "ArriveTime")
                 {
                     userMsg = "Updating Job Report Arrive Time failed ";
-                    ArriveTimeUpdated();
+                    await ArriveTimeUpdated();
                     EvaluateCanEditArriveTime();
                 }
                 if (propertyName == "LeaveTime")
                 {
                     userMsg = "Updating Job Report Leave Time failed ";
-                    LeaveTimeUpdated();
+                    await LeaveTimeUpdated();
                 }
                 if (propertyName == "Notes")
                 {
@@ -1787,7 +1787,7 @@ namespace MELREVIO.ViewModels
         }
 
         /// Mobilization Time entered actions
-        private async void MobilizeTimeUpdated()
+        private async Task MobilizeTimeUpdated()
         {
             // Without a mobilization service nothing is shown or saved from this handler, and the
             // state never becomes mobilizing.
@@ -1805,23 +1805,29 @@ namespace MELREVIO.ViewModels
             if (OpEditIsEnabled)
             {
                 SetIsBusy();
-                await JrRepository.PersistJrMobilizeTimeAsync(JrHeader);
-                // Only a user edit started from EditMobilizeTimeCommand moves the mobilization
-                // clock-ins. Setting the time automatically changes the header only.
-                if (EditMobilizeTimeCycle)
+                try
                 {
-                    Logger.LogOperating(JrHeader.StopDescription + "  Adjusting Mobilization Time");
-                    if (MobilizationJrResources != null)
+                    await JrRepository.PersistJrMobilizeTimeAsync(JrHeader);
+                    // Only a user edit started from EditMobilizeTimeCommand moves the mobilization
+                    // clock-ins. Setting the time automatically changes the header only.
+                    if (EditMobilizeTimeCycle)
                     {
-                        Logger.LogInfo("Auto-Adjusting Mobilization Timeslips");
-                        foreach (JrTimeslip ts in MobilizationJrResources.JrServiceTimeslips)
+                        Logger.LogOperating(JrHeader.StopDescription + "  Adjusting Mobilization Time");
+                        if (MobilizationJrResources != null)
                         {
-                            ts.ClockIn = DateTimeUtils.TimeFromDateTime(JrHeader.LeaveFor);
-                            await PersistTimeslip(MobilizationJrResources, ts, "Adjusting CLOCK-IN - updating Mobilization TIMESLIPs", "Adjusting Mobilization Timeslips", ClockMode.Edit);
+                            Logger.LogInfo("Auto-Adjusting Mobilization Timeslips");
+                            foreach (JrTimeslip ts in MobilizationJrResources.JrServiceTimeslips)
+                            {
+                                ts.ClockIn = DateTimeUtils.TimeFromDateTime(JrHeader.LeaveFor);
+                                await PersistTimeslip(MobilizationJrResources, ts, "Adjusting CLOCK-IN - updating Mobilization TIMESLIPs", "Adjusting Mobilization Timeslips", ClockMode.Edit);
+                            }
                         }
                     }
                 }
-                ClearIsBusy();
+                finally
+                {
+                    ClearIsBusy();
+                }
             }
             // The edit cycle ends after any change, so the next change of the value counts as
             // automatic unless a new edit is started.
@@ -1829,7 +1835,7 @@ namespace MELREVIO.ViewModels
         }
         //
         /// Arrival Time entered actions - Edit Mode Save
-        private async void ArriveTimeUpdated()
+        private async Task ArriveTimeUpdated()
         {
             if (ArriveTime != TimeSpan.Zero)
             {
@@ -1841,67 +1847,73 @@ namespace MELREVIO.ViewModels
             if (OpEditIsEnabled)
             {
                 SetIsBusy();
-                await JrRepository.PersistJrArriveTimeAsync(JrHeader);
-                // A user edit of arrival moves the mobilization clock-outs, or, with no
-                // mobilization service, the mobilize time. It also moves the on-site clock-ins
-                // when there is only one on-site service, so adjacent slips stay continuous.
-                if (EditArriveTimeCycle)
+                try
                 {
-                    Logger.LogOperating(JrHeader.StopDescription + "  Adjusting Arrive Time");
-                    //
-					// Ajust MOBILIZE timeslips if mobilization WO exists
-                    if (MobilizationJrResources != null)
+                    await JrRepository.PersistJrArriveTimeAsync(JrHeader);
+                    // A user edit of arrival moves the mobilization clock-outs, or, with no
+                    // mobilization service, the mobilize time. It also moves the on-site clock-ins
+                    // when there is only one on-site service, so adjacent slips stay continuous.
+                    if (EditArriveTimeCycle)
                     {
-						Logger.LogInfo("Auto-Adjusting Mobilization Timeslips");
-                        foreach (JrTimeslip ts in MobilizationJrResources.JrServiceTimeslips)
+                        Logger.LogOperating(JrHeader.StopDescription + "  Adjusting Arrive Time");
+                        //
+						// Ajust MOBILIZE timeslips if mobilization WO exists
+                        if (MobilizationJrResources != null)
                         {
-							ts.ClockOut = DateTimeUtils.TimeFromDateTime(JrHeader.Arrive);
-                            await PersistTimeslip(MobilizationJrResources, ts, "Adjusting CLOCK-OUT - updating TIMESLIP", "Adjusting Arrive Time", ClockMode.Edit);
-                        }
-                    }
-                    else
-                    {
-                        // Keep Mobilize in Arrival sync when there is no Mobile WO and the editing user has adjusted Arrive Time pre or post original mobilize
-                        MobilizeTime = ArriveTime;
-                        JrHeader.LeaveFor = DateTimeUtils.DateFromDateAndTime(JrHeader.WorkDate, MobilizeTime);
-                        await JrRepository.PersistJrMobilizeTimeAsync(JrHeader);                        
-                    }
-                    //
-                    // Adust on-site Clock-ins when there is only one service (other than MOBILIZATION WO)
-                    JrResources SingleOnSiteJrResources = null;
-                    // SingleOnsiteService counts the mobilization entry. When index 0 is the
-                    // mobilization service, the on-site service is at index 1.
-                    if (SingleOnsiteService)
-                    {
-                        SingleOnSiteJrResources = JrResourcesList[0];
-                        if (SingleOnSiteJrResources == MobilizationJrResources)
-                        {
-                            if (JrResourcesList.Count > 1)
+							Logger.LogInfo("Auto-Adjusting Mobilization Timeslips");
+                            foreach (JrTimeslip ts in MobilizationJrResources.JrServiceTimeslips)
                             {
-                                SingleOnSiteJrResources = JrResourcesList[1];
-                            }
-                            else
-                            {
-                                SingleOnSiteJrResources = null;
+								ts.ClockOut = DateTimeUtils.TimeFromDateTime(JrHeader.Arrive);
+                                await PersistTimeslip(MobilizationJrResources, ts, "Adjusting CLOCK-OUT - updating TIMESLIP", "Adjusting Arrive Time", ClockMode.Edit);
                             }
                         }
-                    }
-                    if (SingleOnSiteJrResources != null)
-                    {
-                        foreach (JrTimeslip ts in SingleOnSiteJrResources.JrServiceTimeslips)
+                        else
                         {
-							ts.ClockIn = DateTimeUtils.TimeFromDateTime(JrHeader.Arrive);
-                            await PersistTimeslip(SingleOnSiteJrResources, ts, "Adjusting CLOCK-IN - updating TIMESLIP", "Adjusting Arrive Time", ClockMode.Edit);
+                            // Keep Mobilize in Arrival sync when there is no Mobile WO and the editing user has adjusted Arrive Time pre or post original mobilize
+                            MobilizeTime = ArriveTime;
+                            JrHeader.LeaveFor = DateTimeUtils.DateFromDateAndTime(JrHeader.WorkDate, MobilizeTime);
+                            await JrRepository.PersistJrMobilizeTimeAsync(JrHeader);                        
+                        }
+                        //
+                        // Adust on-site Clock-ins when there is only one service (other than MOBILIZATION WO)
+                        JrResources SingleOnSiteJrResources = null;
+                        // SingleOnsiteService counts the mobilization entry. When index 0 is the
+                        // mobilization service, the on-site service is at index 1.
+                        if (SingleOnsiteService)
+                        {
+                            SingleOnSiteJrResources = JrResourcesList[0];
+                            if (SingleOnSiteJrResources == MobilizationJrResources)
+                            {
+                                if (JrResourcesList.Count > 1)
+                                {
+                                    SingleOnSiteJrResources = JrResourcesList[1];
+                                }
+                                else
+                                {
+                                    SingleOnSiteJrResources = null;
+                                }
+                            }
+                        }
+                        if (SingleOnSiteJrResources != null)
+                        {
+                            foreach (JrTimeslip ts in SingleOnSiteJrResources.JrServiceTimeslips)
+                            {
+								ts.ClockIn = DateTimeUtils.TimeFromDateTime(JrHeader.Arrive);
+                                await PersistTimeslip(SingleOnSiteJrResources, ts, "Adjusting CLOCK-IN - updating TIMESLIP", "Adjusting Arrive Time", ClockMode.Edit);
+                            }
                         }
                     }
                 }
-                ClearIsBusy();
+                finally
+                {
+                    ClearIsBusy();
+                }
             }
             EditArriveTimeCycle = false;
         }
         //
         /// Leave Time entered actions -Edit Mode Save
-        private async void LeaveTimeUpdated()
+        private async Task LeaveTimeUpdated()
         {
             // Unlike mobilize and arrive, any leave time moves the state to done, and it is always
             // saved, whatever the edit mode.
@@ -1910,8 +1922,14 @@ namespace MELREVIO.ViewModels
             JrHeader.Depart = DateTimeUtils.DateFromDateAndTime(JrHeader.WorkDate, LeaveTime);
             SetDone();
             SetIsBusy();
-            await JrRepository.PersistJrDepartTimeAsync(JrHeader);
-            ClearIsBusy();
+            try
+            {
+                await JrRepository.PersistJrDepartTimeAsync(JrHeader);
+            }
+            finally
+            {
+                ClearIsBusy();
+            }
         }
         //
         /// Color of status Text
