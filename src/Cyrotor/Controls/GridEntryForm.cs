@@ -316,7 +316,7 @@ namespace Cyrotor.Controls
                 {
                     // The cast throws InvalidCastException for any item that does not implement
                     // ISetPropertyValue.
-                    foreach (ISetPropertyValue item in (IEnumerable)ItemsSource)
+                    foreach (ISetPropertyValue item in ItemsSource)
                     {
                         EntriesList.Add(item);
                     }

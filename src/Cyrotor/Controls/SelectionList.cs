@@ -241,7 +241,7 @@ namespace Cyrotor.Controls
 
 			var tapRecognizer = new TapGestureRecognizer();
 			// A tap on the dimmed area closes the overlay only in single-select mode.
-			tapRecognizer.Tapped += _tap2DismissRecognizer_Tapped;;
+			tapRecognizer.Tapped += _tap2DismissRecognizer_Tapped;
 			GestureRecognizers.Add(tapRecognizer);
 		}
 

@@ -75,7 +75,7 @@ namespace Cyrotor.Services
         /// <returns></returns>
         public static string FormatContextMessages(string context)
         {
-            string loggerOothMessages = "";
+            string contextMessages = "";
 
             lock (locker)
             {
@@ -85,10 +85,10 @@ namespace Cyrotor.Services
                 {
                      foreach (var entry in _logContextList)
                         if (context == entry.Context)
-                          loggerOothMessages += "\r\n" + entry.EntryText;
+                          contextMessages += "\r\n" + entry.EntryText;
                 }
             }
-            return loggerOothMessages;
+            return contextMessages;
         }
 
         public static void LogInfo(string msg)
