@@ -56,10 +56,10 @@ namespace MELREVIO
             Logger.LogInfo("Application Startup");
 
             //Start here
-            var p1 = new MainPage();
+            var mainPage = new MainPage();
             // The navigation bar colour comes from ApplicationGlobal, not from the XAML resources
             // set up in AppResourcesInit.
-            MainPage = new NavigationPage(p1) {BarBackgroundColor = ApplicationGlobal._baseColor, BarTextColor = Color.White};
+            MainPage = new NavigationPage(mainPage) {BarBackgroundColor = ApplicationGlobal._baseColor, BarTextColor = Color.White};
         }
 
         /// <summary>
@@ -331,7 +331,7 @@ namespace MELREVIO
 
         private async void PerformConCheck()
         {
-            var cc = await ConCheck.DoFullConnectivityCheckAsync(AS.CrewID);
+            await ConCheck.DoFullConnectivityCheckAsync(AS.CrewID);
             // Queued logs are submitted only after the connectivity check has finished.
             await Logger.DoLogSubmit();
         }

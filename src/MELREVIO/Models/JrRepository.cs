@@ -673,7 +673,7 @@ namespace MELREVIO.Models
                 // deleting anything.
                 totalJrcount = await dbAsync.ExecuteScalarAsync<int>( "SELECT Count(*) FROM Jr"  );
                 totalPxCount = await dbAsync.ExecuteScalarAsync<int>("SELECT Count(*) FROM JrPx"  );
-                Logger.LogInfo (string.Format ($"Evaluating {totalJrcount} Job Reports and {totalPxCount} timesheets for purge."));   
+                Logger.LogInfo ($"Evaluating {totalJrcount} Job Reports and {totalPxCount} timesheets for purge.");   
                 }
             
             catch (Exception ex)
@@ -695,7 +695,7 @@ namespace MELREVIO.Models
                 if(totalJrcount > 0)
                     {
                     deletedJrCount = await dbAsync.ExecuteAsync("DELETE FROM Jr WHERE LeaveFor < ?", expired );
-                    Logger.LogInfo (string.Format ($"Purged {deletedJrCount} Expired Job Report entries older than {expiredAfterDays} days."));
+                    Logger.LogInfo ($"Purged {deletedJrCount} Expired Job Report entries older than {expiredAfterDays} days.");
                     }
 
                 // Children are only purged when at least one report was just deleted.
@@ -738,7 +738,7 @@ namespace MELREVIO.Models
                 // smallest StopID left in Jr.
                 if (minStopID > 0)
                     {   
-                    Logger.LogInfo (string.Format ($"Removing Jr related information with StopID < {minStopID}"));
+                    Logger.LogInfo ($"Removing Jr related information with StopID < {minStopID}");
 
                     additionalInfo = "removing timesheets...";
                     await dbAsync.ExecuteAsync("DELETE FROM JrPx WHERE StopID < ?", minStopID );
