@@ -97,13 +97,13 @@ namespace MELREVIO.ViewModels
                             // whitespace land in no expanded group.
                             if (ts.ServicePerformedFor == stop.Key.ServicePerformedFor)
                             {
-                                ((Collection<JrPxView>)stop).Add(ts);
+                                stop.Add(ts);
                             }
                         }
                     }
                     else
                     {
-                        ((Collection<JrPxView>)stop).Clear();
+                        stop.Clear();
                     }
                 });
             }

@@ -165,8 +165,7 @@ namespace MELREVIO.ViewModels
                 if (InitialSetup)
                 {
                     IsBusy = true;
-                    NavigationParameters _params = null;
-                    _params = new NavigationParameters();
+                    NavigationParameters _params = new NavigationParameters();
                     _params.Add("PIN", this.PIN);
                     IsBusy = false;
                     // The entered PIN goes to the settings page as a parameter. Clearing

@@ -52,13 +52,11 @@ namespace MELREVIO.ViewModels
                 this.ExecuteAddServices, this.CanAddServices).ObservesProperty(
                 () => SelectedServiceStop).ObservesProperty(() => IsBusy);
             CommandItemList = new List<CommandableListItem>();
-            CommandableListItem clI;
-            clI = new CommandableListItem()
+            CommandItemList.Add(new CommandableListItem()
             {
                 Command = AddServicesCommand,
                 ItemText = "\uF067 " + str.Add
-            };
-            CommandItemList.Add(clI);
+            });
             RefreshEligibleServicesCommand = new DelegateCommand(
                 this.ExecuteRefreshEligibleServices, this.CanRefreshEligibleServices).ObservesProperty(() => IsBusy);
             AddServiceCompleteCommand = new DelegateCommand<String>(
@@ -103,7 +101,7 @@ namespace MELREVIO.ViewModels
                 SetProperty(ref _includeAllEligibleServices, value);
                 // Changing the mode updates the prompt and immediately rebuilds the list, so the
                 // toggle alone reapplies the filter.
-                IncludedServicesPrompt = (@IncludeAllEligibleServices == true ?
+                IncludedServicesPrompt = (IncludeAllEligibleServices == true ?
                     AppResources.MSG_SHOWING_ALL_SVC : AppResources.MSG_SHOWING_ASSIGNED_SVC);
                 ShowServiceStops();
             }
@@ -207,14 +205,14 @@ namespace MELREVIO.ViewModels
         /// </summary>
         private void ExecuteServiceStopSelected(EligibleService service)
         {
-            if (@SelectedServiceStop != null)
+            if (SelectedServiceStop != null)
             {
-                @SelectedServiceStop.Indicator = false;
+                SelectedServiceStop.Indicator = false;
             }
-            @SelectedServiceStop = service;
-            if ( @SelectedServiceStop != null)
+            SelectedServiceStop = service;
+            if ( SelectedServiceStop != null)
             {
-                @SelectedServiceStop.Indicator = true;
+                SelectedServiceStop.Indicator = true;
                 ShowServiceStopContext = true;
             }
             else
@@ -285,11 +283,11 @@ namespace MELREVIO.ViewModels
         /// </summary>
         private void ExecuteAddServices()
         {
-            if (@SelectedServiceStop == null)
+            if (SelectedServiceStop == null)
             {
                 return;
             }
-            @SelectedServiceStop.Indicator = true;
+            SelectedServiceStop.Indicator = true;
             ShowServiceStopContext = false;
             List<EligibleService> listServices = LookupServiceStopSet(SelectedServiceStop);
             listServices.ForEach(service => service.IsSelected = false);
@@ -301,7 +299,7 @@ namespace MELREVIO.ViewModels
 
         private bool CanAddServices()
         {
-            if ( @SelectedServiceStop == null)
+            if ( SelectedServiceStop == null)
             {
                 return false;
             }
@@ -335,7 +333,6 @@ namespace MELREVIO.ViewModels
         private async System.Threading.Tasks.Task AddServiceSetToRouteStopAsync(
             List<EligibleService> listServiceSet)
         {
-            var eServiceResult = new List<AddServiceResult>();
             IsBusy = true;
             Logger.BeginContext(str.SelectEligibleServicePage);
             try
@@ -498,8 +495,7 @@ namespace MELREVIO.ViewModels
                     {
                         // get all services
                         foreach (var serviceGroup in _allEligibleServices.GroupBy(
-                            service => new { service.StopDescription, service.ContractID}).Select(
-                                serviceGroup => serviceGroup))
+                            service => new { service.StopDescription, service.ContractID}))
                         {
                             var serviceStop = serviceGroup.FirstOrDefault();
                             _serviceStops.Add(serviceStop);
@@ -510,8 +506,7 @@ namespace MELREVIO.ViewModels
                         // get assigned services
                         foreach (var serviceGroup in _allEligibleServices.Where(
                             service => service.CrewID == App.AS.CrewID).GroupBy(
-                                service => new { service.StopDescription, service.ContractID }).Select(
-                                    serviceGroup => serviceGroup))
+                                service => new { service.StopDescription, service.ContractID }))
                         {
                             var serviceStop = serviceGroup.FirstOrDefault();
                             _serviceStops.Add(serviceStop);
@@ -525,8 +520,7 @@ namespace MELREVIO.ViewModels
                         // get all services
                         foreach (var serviceGroup in _allEligibleServices.Where(
                             service => service.ServiceStopSearchTag.ToUpper().Contains(filter.ToUpper())).GroupBy(
-                                service => new { service.StopDescription, service.ContractID }).Select(
-                                    serviceGroup => serviceGroup))
+                                service => new { service.StopDescription, service.ContractID }))
                         {
                             _serviceStops.Add(serviceGroup.FirstOrDefault());
                         }
@@ -537,8 +531,7 @@ namespace MELREVIO.ViewModels
                         foreach (var serviceGroup in _allEligibleServices.Where(
                             service => service.ServiceStopSearchTag.ToUpper().Contains(filter.ToUpper()) &&
                                 service.CrewID == App.AS.CrewID).GroupBy(
-                                    service => new { service.StopDescription, service.ContractID }).Select(
-                                        serviceGroup => serviceGroup))
+                                    service => new { service.StopDescription, service.ContractID }))
                         {
                             _serviceStops.Add(serviceGroup.FirstOrDefault());
                         }

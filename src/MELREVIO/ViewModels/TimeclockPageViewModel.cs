@@ -1435,7 +1435,7 @@ namespace MELREVIO.ViewModels
             }
             // Leave time is editable only after the report reaches complete. This is re-evaluated
             // on every Status change.
-            CanEditLeaveTime = (Status == StopServiceJrStatus.complete);
+            CanEditLeaveTime = (Status == StopJrStatus.complete);
             LeaveTimeColor = (CanEditLeaveTime) ? Color.Blue : Color.Black;
         }
         //
@@ -1650,9 +1650,9 @@ namespace MELREVIO.ViewModels
         {
             // Send is offered for an overhead job that is still in process, or for any report that
             // is complete, and never while busy.
-            bool val = (IsOverheadJob == true && JrHeader.Status == StopJrStatus.inprocess);
-            val |= (Status == StopJrStatus.complete); 
-            SendIsEnabled = (IsBusy == false && val);
+            bool sendAllowed = (IsOverheadJob == true && JrHeader.Status == StopJrStatus.inprocess);
+            sendAllowed |= (Status == StopJrStatus.complete); 
+            SendIsEnabled = (IsBusy == false && sendAllowed);
         }
         bool _SendIsEnabled;
         public bool SendIsEnabled
@@ -1776,11 +1776,11 @@ namespace MELREVIO.ViewModels
 
 		private bool CheckForClockedInCrewmembers()
         {
-            foreach (JrResources jrMobile in JrResourcesList)
+            foreach (JrResources jrr in JrResourcesList)
             {
-                foreach (var Timeslip in jrMobile.JrServiceTimeslips)
+                foreach (var timeslip in jrr.JrServiceTimeslips)
                 {
-                    if (Timeslip.IsActive) { return true; }
+                    if (timeslip.IsActive) { return true; }
                 }           
             }
             return false;
